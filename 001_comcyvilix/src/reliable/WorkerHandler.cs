@@ -1,0 +1,7 @@
+namespace com.cyvilix.reliable
+{
+	public interface WorkerHandler
+	{
+		void handleWorkerEvent(object data);
+	}
+}
