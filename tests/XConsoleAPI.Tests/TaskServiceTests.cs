@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using com.cyvilix.common;
+using com.cyvilix.xc.api.client;
+using com.cyvilix.xc.api.exception;
+using Xunit;
+
+namespace com.cyvilix.tests
+{
+	public class TaskServiceTests
+	{
+		[Fact]
+		public void GetTaskStatusRefusesAnEmptyId()
+		{
+			TaskServiceInterface service = new XConsoleService("localhost").GetTaskService();
+			Assert.Throws<InvalidTaskException>(() => service.GetTaskStatus(" "));
+		}
+
+		[Fact]
+		public void CreateFileCopyTaskSendsARecordTheAdminReads()
+		{
+			TcpListener admin = new TcpListener(IPAddress.Loopback, 0);
+			admin.Start();
+			TaskRecord received = null;
+			Thread reader = new Thread(() =>
+			{
+				using (TcpClient client = admin.AcceptTcpClient())
+					received = new TaskRecord(client.GetStream());
+			});
+			reader.Start();
+
+			XConsoleService api = new XConsoleService("localhost", ((IPEndPoint)admin.LocalEndpoint).Port);
+			string id = api.GetTaskService().CreateFileCopyTask("a.txt", "/src", "/dst", "ReliableMulticast", new string[] { "HOSTA", "HOSTB" });
+			Assert.True(reader.Join(10000));
+			admin.Stop();
+
+			Assert.Equal(id, received.TaskID);
+			Assert.Equal("a.txt", received.CopyFileName);
+			Assert.Equal("/src", received.CopyFileLocalDir);
+			Assert.Equal("/dst", received.CopyFileRemoteDir);
+			Assert.Equal(CyvilixConstants.PROTOCOL_MCAST, received.getTransportMode());
+			Assert.Equal(new string[] { "HOSTA", "HOSTB" }, received.GetReceivers());
+		}
+	}
+}
