@@ -577,7 +577,7 @@ namespace com.cyvilix.admin.common{
 									receivers=new string[machinesList.Count];
 									for(int i=0;i<machinesList.Count;i++)
 									{
-										receivers[i]=(string)machinesList[i];
+										receivers[i]=((RemoteEndPoint)machinesList[i]).Hostname;
 									}
 								}
 							}
@@ -770,7 +770,7 @@ namespace com.cyvilix.admin.common{
 									receivers=new string[machinesList.Count];
 									for(int i=0;i<machinesList.Count;i++)
 									{
-										receivers[i]=(string)machinesList[i];
+										receivers[i]=((RemoteEndPoint)machinesList[i]).Hostname;
 									}
 								}
 							}

@@ -62,12 +62,8 @@ namespace com.cyvilix.xc.api.client
 												CyvilixConstants.AdminListeningPort= port;
 								}
 
-								/// <summary>
-								/// Sets the IP setting only; Connect resolves AdminHostName, so
-								/// this value does not change where it connects.
-								/// </summary>
 								public void SetAdminHost (String hostname) {
-												CyvilixConstants.AdminIPAddress = hostname;
+												CyvilixConstants.AdminHostName = hostname;
 								}
 
 								public void SetAdminPort (int port) {
