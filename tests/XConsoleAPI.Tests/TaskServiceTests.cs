@@ -20,6 +20,33 @@ namespace com.cyvilix.tests
 		}
 
 		[Fact]
+		public void TasksWithoutReceiversAreRefused()
+		{
+			TaskServiceInterface service = new XConsoleService("localhost").GetTaskService();
+			Assert.Throws<CyvilixException>(() => service.CreateFileCopyTask("a.txt", "/src", "/dst", "tcp", new string[0]));
+			Assert.Throws<CyvilixException>(() => service.InstallSoftwareTask("/src/setup.exe", "exe", "", "tcp", null));
+			Assert.Throws<CyvilixException>(() => service.FileListTask("/dst", new string[0]));
+			Assert.Throws<CyvilixException>(() => service.FileDeleteTask("/dst/a.txt", null));
+		}
+
+		[Fact]
+		public void CallsGoWhereSetAdminHostAndPortPoint()
+		{
+			TcpListener admin = new TcpListener(IPAddress.Loopback, 0);
+			admin.Start();
+			XConsoleService api = new XConsoleService("localhost", ((IPEndPoint)admin.LocalEndpoint).Port);
+			Assert.True(api.IsServiceRunning());
+
+			api.SetAdminHost("no-such-admin.invalid");
+			Assert.False(api.IsServiceRunning());
+			Assert.Throws<CyvilixConnectionException>(() => api.GetTaskService().FileListTask("/dst", new string[] { "HOSTA" }));
+
+			api.SetAdminHost("localhost");
+			admin.Stop();
+			Assert.False(api.IsServiceRunning());
+		}
+
+		[Fact]
 		public void CreateFileCopyTaskSendsARecordTheAdminReads()
 		{
 			TcpListener admin = new TcpListener(IPAddress.Loopback, 0);
