@@ -66,7 +66,7 @@ namespace com.cyvilix.p2pchain
             try
             {
                 byte[] lenBytes = new byte[4];
-                int bytesRead = stream.Read(lenBytes, 0, 4);
+                int bytesRead = Receive(stream, lenBytes, 0, 4);
 
                 int len = BitConverter.ToInt32(lenBytes, 0);
 
@@ -109,10 +109,15 @@ namespace com.cyvilix.p2pchain
 
         private static int Receive(Stream stream, [In, Out] byte[] data, int offset, int size)
         {
-            int bytesRecv = stream.Read(data, offset, size);
-            if(bytesRecv == 0)
-                throw new CyvilixException("Cyvilix ErrorCode: TCPK1201. " +
-                          "Remote host has shutdown the connection");
+            int bytesRecv = 0;
+            while(bytesRecv < size)
+            {
+                int n = stream.Read(data, offset + bytesRecv, size - bytesRecv);
+                if(n == 0)
+                    throw new CyvilixException("Cyvilix ErrorCode: TCPK1201. " +
+                              "Remote host has shutdown the connection");
+                bytesRecv += n;
+            }
             return bytesRecv;
         }
     }

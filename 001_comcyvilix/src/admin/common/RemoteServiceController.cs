@@ -127,7 +127,7 @@ namespace com.cyvilix.admin.common
                 ManageRemoteService manRemServ = null;
                 while(enumerator.MoveNext())
                 {
-                    machineName = enumerator.Current as string;
+                    machineName = enumerator.Current.ToString();
                     if(start)
                     {
                         manRemServ = new ManageRemoteService(serviceName, machineName, true);
@@ -412,9 +412,6 @@ namespace com.cyvilix.admin.common
             {
                 try
                 {
-                    // The work item runs on a thread-pool thread, so the STAThread attribute on
-                    // execute has no effect. The apartment is set here instead.
-                    System.Threading.Thread.CurrentThread.ApartmentState = System.Threading.ApartmentState.STA;
                     if(this._startCommand)
                     {
                         WMI.startStopService(_remoteServiceName, _remoteMachineName, true);

@@ -56,7 +56,8 @@ namespace com.cyvilix.admin.commongui
 					// rest of the shutdown still takes place.
 					try
 					{
-						PingThread.GetInstance().Stop();
+						PingMonitor.syncStop();
+						com.cyvilix.admin.common.AdminManager.stopAdmin();
 					}
 					catch (Exception exc)
 					{

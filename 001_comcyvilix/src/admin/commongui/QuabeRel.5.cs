@@ -338,6 +338,7 @@ namespace com.cyvilix.admin.commongui {
         } // end method inputGroupBoxSubmitClick
 
 		public void logText(string s) {
+			if (InvokeRequired) { BeginInvoke(new MethodInvoker(delegate { logText(s); })); return; }
 			// Writing goes through the shared instance, so nothing is logged until that instance
 			// is set.
 			if (_instance != null) {
@@ -352,13 +353,15 @@ namespace com.cyvilix.admin.commongui {
 		}
 
 		public void popText(string title, string s) {
+			if (InvokeRequired) { BeginInvoke(new MethodInvoker(delegate { popText(title, s); })); return; }
 			PopText pt = new PopText();
 			pt.RichText = s;
 			pt.Title = title;
-			pt.ShowDialog(this.Instance);
+			pt.ShowDialog(QuabeRel.Instance);
 		}
 
 		public void refreshTaskReport(string taskID ) {
+			if (InvokeRequired) { BeginInvoke(new MethodInvoker(delegate { refreshTaskReport(taskID); })); return; }
 			if ( taskReportTree.SelectedNode != null ) {
 				// The report panel is only refreshed when the updated task is the one selected in
 				// the tree, so updates to other tasks do not overwrite it.

@@ -25,9 +25,9 @@ namespace com.cyvilix.admin.commongui
 	{
 		public static QuabeRel _instance = null;
 		public static object _instanceLock = new object();
-		public static int AllAgentTabIndex = 0;
-		public static int ActiveAgentTabIndex = 1;
-		public static int OfflineAgentTabIndex = 2;
+		public int AllAgentTabIndex = 0;
+		public int ActiveAgentTabIndex = 1;
+		public int OfflineAgentTabIndex = 2;
 
         /// <summary>
         /// Shows the getting started text when the first link on the info group box is clicked.

@@ -1,5 +1,3 @@
-using com.cyvilix.admin.model;
-using gma.UI;
 namespace com.cyvilix.admin.commongui
 {
     public partial class QuabeRel : System.Windows.Forms.Form, com.cyvilix.common.WMIGetID, com.cyvilix.common.GUILogInterface
@@ -8,8 +6,15 @@ namespace com.cyvilix.admin.commongui
         /// 必需的设计器变量。
         /// </summary>
         private System.ComponentModel.Container components = null;
+        /// <summary>
+        /// Icons and images are read from here by key name. The casts expect each key to hold an
+        /// Icon or an Image of that exact type.
+        /// </summary>
         public System.Resources.ResourceManager resources;
         private com.cyvilix.admin.common.ListWithChangedEvent _activeListEventSensor;
+        /// <summary>
+        /// Each top-level menu's Index must match its position in the MenuItems AddRange call.
+        /// </summary>
         private System.Windows.Forms.MainMenu quabeRelMainMenu;
         private System.Windows.Forms.MenuItem FileMenu;
         private System.Windows.Forms.MenuItem ExitMenu;
@@ -31,6 +36,10 @@ namespace com.cyvilix.admin.commongui
         private System.Windows.Forms.MenuItem ClearTaskReportMenuItem;
         private System.Windows.Forms.MenuItem ClearSubnetsMenuItem;
         private System.Windows.Forms.MenuItem TcpPingMenuItem;
+        /// <summary>
+        /// AutoDiscoverHostItem starts checked exactly when XmlAdminConfig.DisablePing is false, so
+        /// the config must be loaded before this form is built.
+        /// </summary>
         private System.Windows.Forms.MenuItem AutoDiscoverHostItem;
         private System.Windows.Forms.MenuItem UnInstallSoftwareWMIMenuItem;
         private System.Windows.Forms.MenuItem InstallSoftwareCyvilixMenuItem;
@@ -57,6 +66,11 @@ namespace com.cyvilix.admin.commongui
         private System.Windows.Forms.ToolBarButton softwareInstallByAgentButton;
         private System.Windows.Forms.ToolBarButton softwareInstallByWMIButton;
         private System.Windows.Forms.ToolBar toolBar;
+        /// <summary>
+        /// The order of Images.Add in InitializeComponent fixes each icon's position, and the
+        /// toolbar ImageIndex values depend on it: 0 home, 1 ping, 2 manage agents, 3 copy, 4 agent
+        /// install, 5 WMI install, 6 monitor. Inserting an icon shifts every later index.
+        /// </summary>
         private System.Windows.Forms.ImageList imageList;
         private System.Windows.Forms.Panel MainPanel;
         private System.Windows.Forms.Panel RightPanel;
@@ -88,6 +102,13 @@ namespace com.cyvilix.admin.commongui
         private System.Windows.Forms.TabPage OfflineAgentTab;
         private System.Windows.Forms.TabPage AllAgentTab;
         private System.Windows.Forms.LinkLabel ViewReportLink;
+        ///
+        /// This local and remote variables for folder level opeartions
+        ///
+        /// <summary>
+        /// The first browse button opens localFolderBrowserDialog and the second opens
+        /// remoteFolderBrowserDialog.
+        /// </summary>
         private System.Windows.Forms.FolderBrowserDialog localFolderBrowserDialog;
         private System.Windows.Forms.FolderBrowserDialog remoteFolderBrowserDialog;
         private System.Windows.Forms.OpenFileDialog openFileDialog;
@@ -107,7 +128,15 @@ namespace com.cyvilix.admin.commongui
         private System.Windows.Forms.GroupBox selectionGroupBox;
         private System.Windows.Forms.RadioButton firstRadioButtonOnSelectionGroupBox;
         private System.Windows.Forms.RadioButton secondRadioButtonOnSelectionGroupBox;
+        ///
+        /// Text fields for displaying outputs on the both group boxes
+        ///
         private System.Windows.Forms.Label firstLabelOnSelectionGroupBox;
+        /// <summary>
+        /// inputGroupBox and infoGroupBox share location (20,15) and size 450x250 inside
+        /// RightPanel. Only one of them should be visible at a time. Startup shows infoGroupBox and
+        /// hides the others.
+        /// </summary>
         private System.Windows.Forms.GroupBox inputGroupBox;
         private System.Windows.Forms.GroupBox infoGroupBox;
         private System.Windows.Forms.Label firstLabelOnInfoGroupBox;
@@ -125,6 +154,9 @@ namespace com.cyvilix.admin.commongui
         private System.Windows.Forms.TextBox firstTextBoxOnGroupBox;
         private System.Windows.Forms.TextBox secondTextBoxOnGroupBox;
         private System.Windows.Forms.TextBox thirdTextBoxOnGroupBox; 
+        ///
+        /// Two Radio Buttons on the Group Boxes to assist in creation of WMI query criteria
+        ///
         private System.Windows.Forms.RadioButton firstRadioButtonOnGroupBox;
         private System.Windows.Forms.RadioButton secondRadioButtonOnGroupBox;
         private System.Windows.Forms.ContextMenu AllAgentListBoxContextMenu;
@@ -139,6 +171,12 @@ namespace com.cyvilix.admin.commongui
         private string helpFileDir;
         private System.Windows.Forms.Form helpAboutForm;
         private System.Windows.Forms.TreeView taskReportTree;
+        //This is the combo box for selecting the transport protocol to be used during file copy and software install.
+        //
+        /// <summary>
+        /// The protocolBox list order is TCP/IP, P2P-CHAIN, MULTICAST, PGM MULTICAST. The box is a
+        /// DropDownList, so only these entries can be chosen.
+        /// </summary>
         private System.Windows.Forms.ComboBox protocolBox;
         private System.Windows.Forms.Label protocolLabel;
         private System.Windows.Forms.ComboBox installFileTypeBox;
@@ -162,7 +200,6 @@ namespace com.cyvilix.admin.commongui
 
         private int xfactor;
         private int yfactor;   
-        private int currentPosition;
 
         public QuabeRel()
         {

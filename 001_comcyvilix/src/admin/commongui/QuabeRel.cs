@@ -6,110 +6,22 @@ namespace com.cyvilix.admin.commongui
 {
     public partial class QuabeRel:System.Windows.Forms.Form, com.cyvilix.common.WMIGetID,com.cyvilix.common.GUILogInterface
     {
-        /// <summary>
-        /// Icons and images are read from here by key name. The casts expect each key to hold an
-        /// Icon or an Image of that exact type.
-        /// </summary>
-        private System.Resources.ResourceManager resources ;
         ///
         /// Main Menu and Related
         ///
         private int currentPosition = 1;  //this is to remember the focus on the primary window. This is used in position the label, input box and button for the secondary window to show.
-        /// <summary>
-        /// Each top-level menu's Index must match its position in the MenuItems AddRange call.
-        /// </summary>
-        private MainMenu quabeRelMainMenu;
-        private System.Windows.Forms.MenuItem FileMenu;
-        private System.Windows.Forms.MenuItem ExitMenu;
-        private System.Windows.Forms.MenuItem HelpMenu;
-        private System.Windows.Forms.MenuItem HelpTopicsMenu;
-        private System.Windows.Forms.MenuItem HelpAboutMenu;
-        private System.Windows.Forms.MenuItem ServerAdminMenu;
-        private System.Windows.Forms.MenuItem ViewMenu,AdminPingNetworkMenu,ConfigureMulticastMenuItem;
-        private System.Windows.Forms.MenuItem StartAgentMenu,StopAgentMenu,HostAddMenu,HostDeleteMenu;
-        private System.Windows.Forms.MenuItem SpaceMenu,StatusBarViewMenu,ServerConsoleViewMenu,AgentPanelViewMenu,HideOnMinimizedViewMenu;
-        private System.Windows.Forms.MenuItem WMIFunctionsMenu,AgentFunctionsMenu,RemoteCopyMenu,RemoteControlMenu,RemoteQueryExecuteMenu,DiskQueryItem;
-        private System.Windows.Forms.MenuItem QueryServiceItem,QueryInstalledSoftwareItem,QueryInstalledHotFixesItem,QueryProcessItem,RemoteControlServiceItem,RemoteControlProcessItem;
-        private System.Windows.Forms.MenuItem ClientAdminMenu;
-        /// <summary>
-        /// AutoDiscoverHostItem starts checked exactly when XmlAdminConfig.DisablePing is false, so
-        /// the config must be loaded before this form is built.
-        /// </summary>
-        private System.Windows.Forms.MenuItem InstallSoftwareWMIMenuItem,PingConfigMenuItem,ClearTaskReportMenuItem,TcpPingMenuItem,AutoDiscoverHostItem,ClearSubnetsMenuItem;
-        private System.Windows.Forms.MenuItem UnInstallSoftwareWMIMenuItem,InstallSoftwareCyvilixMenuItem,UnInstallSoftwareCyvilixMenuItem,ListFilesCyvilixMenuItem;
-        private System.Windows.Forms.MenuItem InstallAgentWMIMenuItem,UnInstallAgentManualMenuItem,UnInstallAgentWMIMenuItem,InstallAgentManualMenuItem;
-        private System.Windows.Forms.MenuItem MonitorMenu;
-        private System.Windows.Forms.MenuItem MonitorTaskMenu;
-        private System.Windows.Forms.MenuItem MonitorLogMenu;
         ///
         /// Labels used in both group boxes
         ///
-        private System.Windows.Forms.Label firstLabelOnGroupBox, secondLabelOnGroupBox, thirdLabelOnGroupBox, fourthLabelOnGroupBox;
+        private System.Windows.Forms.Label fourthLabelOnGroupBox;
         ///
         /// Text fields for both group boxes
         ///
-        private System.Windows.Forms.TextBox firstTextBoxOnGroupBox, secondTextBoxOnGroupBox, thirdTextBoxOnGroupBox, fourthTextBoxOnGroupBox;
-        ///
-        /// Two Radio Buttons on the Group Boxes to assist in creation of WMI query criteria
-        ///
-        private System.Windows.Forms.RadioButton firstRadioButtonOnGroupBox, secondRadioButtonOnGroupBox,firstRadioButtonOnSelectionGroupBox, secondRadioButtonOnSelectionGroupBox;
-        ///
-        /// Text fields for displaying outputs on the both group boxes
-        ///
-        private System.Windows.Forms.Label firstLabelOnSelectionGroupBox,firstLabelOnInfoGroupBox, secondLabelOnInfoGroupBox, thirdLabelOnInfoGroupBox;
+        private System.Windows.Forms.TextBox fourthTextBoxOnGroupBox;
         ///
         /// Browse buttons and the associated OpenFile dialog.
         ///
-        private System.Windows.Forms.Button firstBrowseButton,  secondBrowseButton, thirdBrowseButton, fourthBrowseButton, submitButtonOnGroupBox, clearButtonOnGroupBox;
-        ///
-        /// This local and remote variables for folder level opeartions
-        ///
-        private System.Windows.Forms.OpenFileDialog openFileDialog;
-        /// <summary>
-        /// The first browse button opens localFolderBrowserDialog and the second opens
-        /// remoteFolderBrowserDialog.
-        /// </summary>
-        private System.Windows.Forms.FolderBrowserDialog localFolderBrowserDialog,remoteFolderBrowserDialog;
-
-        /// <summary>
-        /// inputGroupBox and infoGroupBox share location (20,15) and size 450x250 inside
-        /// RightPanel. Only one of them should be visible at a time. Startup shows infoGroupBox and
-        /// hides the others.
-        /// </summary>
-        private System.Windows.Forms.GroupBox inputGroupBox, selectionGroupBox, infoGroupBox;
-        private System.Windows.Forms.GroupBox reportGroupBox;
-        private System.Windows.Forms.TreeView taskReportTree;
-        private System.Windows.Forms.Label taskTypeLabel,taskStatus,taskSuccessCount,taskFailureCount,taskTotal;
-        private System.Windows.Forms.ProgressBar taskProgressBar;
-        private System.Windows.Forms.Label taskProtocol;
-        private System.Windows.Forms.Splitter hsplitter;
-        private System.Windows.Forms.Splitter vsplitter;
-        
-
-
-        //This is the combo box for selecting the transport protocol to be used during file copy and software install.
-        //
-        private System.Windows.Forms.Label protocolLabel,installFileTypeLabel;
-        /// <summary>
-        /// The protocolBox list order is TCP/IP, P2P-CHAIN, MULTICAST, PGM MULTICAST. The box is a
-        /// DropDownList, so only these entries can be chosen.
-        /// </summary>
-        private System.Windows.Forms.ComboBox protocolBox,installFileTypeBox;
-        
-        private System.Windows.Forms.ToolBar toolBar;
-        private ToolBarButton uploadFileCopyButton;
-        private ToolBarButton agentStartButton;
-        private ToolBarButton pingNetworkButton;
-        private ToolBarButton homeButton;
-        private ToolBarButton separatorButton;
-        private ToolBarButton agentStopButton;
-        private ToolBarButton softwareInstallByAgentButton,softwareInstallByWMIButton,monitorButton;
-        /// <summary>
-        /// The order of Images.Add in InitializeComponent fixes each icon's position, and the
-        /// toolbar ImageIndex values depend on it: 0 home, 1 ping, 2 manage agents, 3 copy, 4 agent
-        /// install, 5 WMI install, 6 monitor. Inserting an icon shifts every later index.
-        /// </summary>
-        private ImageList imageList;
+        private System.Windows.Forms.Button fourthBrowseButton;
         
         private string styleSheetPath,schemaDirectory,tempFolderPath;
 

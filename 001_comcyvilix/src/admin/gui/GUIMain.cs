@@ -3,7 +3,6 @@ using System.ServiceProcess;
 using System.Windows.Forms;
 using com.cyvilix.common;
 using com.cyvilix.admin.common;
-using com.cyvilix.admin.Properties;
 using com.cyvilix.admin.commongui;
 
 namespace com.cyvilix.admin.gui

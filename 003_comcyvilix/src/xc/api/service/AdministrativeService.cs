@@ -1,4 +1,6 @@
 using System;
+using System.ServiceProcess;
+using com.cyvilix.common;
 using com.cyvilix.xc.api.client;
 
 namespace com.cyvilix.xc.api.service
@@ -10,14 +12,26 @@ namespace com.cyvilix.xc.api.service
 								}
 
 								/// <summary>
-								/// Always reports false without doing anything.
+								/// Starts the cyviLix XConsole Service of this machine; false when it
+								/// already runs. An unknown service throws InvalidOperationException.
 								/// </summary>
 								public bool StartAdmin () {
-												return false;
+												return ControlAdmin (true);
 								}
 
 								public bool StopAdmin () {
-												return false;
+												return ControlAdmin (false);
+								}
+
+								private bool ControlAdmin (bool start) {
+												ServiceController service = new ServiceController (CyvilixConstants.CYVILIX_XCONSOLE_SERVICE);
+												if ((service.Status == ServiceControllerStatus.Running) == start)
+																return false;
+												if (start)
+																service.Start ();
+												else
+																service.Stop ();
+												return true;
 								}
 
 								/// <summary>
