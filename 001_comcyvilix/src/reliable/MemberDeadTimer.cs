@@ -36,7 +36,7 @@ namespace com.cyvilix.reliable
 				DatagramPacket pack = memberDead.createMemberDead(_id);
 				senderSend(pack);
 			}
-			catch (com.cyvilix.common.CyviLixRMException e)
+			catch (CyviLixRMException e)
 			{
 				// If building or sending fails, an error is reported and no further retry is
 				// scheduled.

@@ -152,7 +152,7 @@ namespace com.cyvilix.reliable
 		{
 			DatagramPacket p = _endPoint.receive(queue);
 	    
-			if(EndPoint.debug)com.cyvilix.common.Log.Message("RMCAST received packet. length: "+p._length);
+			if(EndPoint.debug && p != null)com.cyvilix.common.Log.Message("RMCAST received packet. length: "+p._length);
 			DatagramPacket z = p;
 			p = null;
 			return z;
@@ -166,7 +166,7 @@ namespace com.cyvilix.reliable
 		{
 			DatagramPacket p = _endPoint.receive();
 	    
-			if(EndPoint.debug)com.cyvilix.common.Log.Message("RMCAST received packet. length: "+p._length);
+			if(EndPoint.debug && p != null)com.cyvilix.common.Log.Message("RMCAST received packet. length: "+p._length);
 			DatagramPacket z = p;
 			p = null;
 			return z;
@@ -292,7 +292,7 @@ namespace com.cyvilix.reliable
 				RemoteEndPoint rep = o as RemoteEndPoint;
 				if ( rep == null ) com.cyvilix.common.Log.Error("Cyvilix ErrorCode RMC1306: Null address in hashmap",null);
 				else{
-					ret[i] = rep.HostEntryName;
+					ret[i] = rep.Hostname;
 					++i;
 				}
 			}

@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Threading;
 using com.cyvilix.common;
 using Microsoft.Win32;
-using com.cyvilix.common.active;
 
 namespace com.cyvilix.agent
 {

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.ServiceProcess;
 
 using com.cyvilix.common;
+using com.cyvilix.admin.common;
 
 using Microsoft.Win32;
 

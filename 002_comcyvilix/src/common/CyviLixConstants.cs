@@ -72,7 +72,7 @@ namespace com.cyvilix.common
 
         public const string CYVILIX_XCONSOLE_SERVICE = "cyviLix XConsole Service";
 
-        public static string CyvilixTempFolder = Environment.GetEnvironmentVariable("TEMP");
+        public static string CyvilixTempFolder = System.IO.Path.GetTempPath();
 
         //Update DLL Names
 

@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Threading;
 
 using com.cyvilix.reliable;
-using com.cyvilix.common.utils;
 
 namespace com.cyvilix.common
 {
