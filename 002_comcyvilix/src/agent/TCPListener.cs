@@ -84,7 +84,6 @@ namespace com.cyvilix.agent
             // cleanup
             if (_server != null && _server.isActive()) _server.Stop();
             _instance = null;
-            _server = null;
         }
 
         private void Run()

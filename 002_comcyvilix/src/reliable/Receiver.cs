@@ -6,7 +6,7 @@ namespace com.cyvilix.reliable
 { 
 	/// <summary>
 	/// Per-peer receive state: _seqNo is the highest in-order seqno, and bit k of _bitMap means
-	/// seqNo _seqNo+1+k has arrived out of order.
+	/// seqNo _seqNo+2+k has arrived out of order.
 	/// </summary>
 	public class Receiver : Entity
 	{
@@ -175,8 +175,7 @@ namespace com.cyvilix.reliable
 				{	
 					if(exists(seqNo))
 						return PACK_ALREADY_EXISTS;
-					// An offset of seqNo - _seqNo - 2 uses bit 0 for _seqNo+2, but exists() reads
-					// bit 0 as _seqNo+1, so the two disagree by one position.
+					// An offset of seqNo - _seqNo - 2 uses bit 0 for _seqNo+2, as exists() reads it.
 					int difference = (int)(seqNo - _seqNo) - 2;
 					// Shifts in C# use only the low 5 bits, so a gap of 34 or more wraps onto a
 					// low bit; a seqno below _seqNo gives a negative difference and the same wrap.
@@ -206,9 +205,9 @@ namespace com.cyvilix.reliable
 			// numbers.
 			if(seqNo <= _seqNo )
 				return true;
-			int difference = (int)(seqNo - _seqNo) - 1;
-			// With the offset seqNo - _seqNo - 1, seqNo _seqNo+3 tests bit 2; the shift uses only
-			// the low 5 bits, so a gap of 33 or more wraps onto a low bit.
+			int difference = (int)(seqNo - _seqNo) - 2;
+			// With the offset seqNo - _seqNo - 2, seqNo _seqNo+3 tests bit 1; the shift uses only
+			// the low 5 bits, so a gap of 34 or more wraps onto a low bit.
 			int _seqMask = 1 << difference;
 			return ((_seqMask & _bitMap) == _seqMask);
 		}
