@@ -163,14 +163,14 @@ namespace com.cyvilix.agent
 
             try
             {
-                if (!(MulticastListener.GetInstance()).IsActive())
+                if ((MulticastListener.GetInstance()).IsActive())
                     MulticastListener.GetInstance().Stop();
             }
             catch (Exception ) { }
             
             try
             {
-                if (!(PGMListener.GetInstance()).IsActive())
+                if ((PGMListener.GetInstance()).IsActive())
                     PGMListener.GetInstance().Stop();
             }
             catch (Exception ) { }
