@@ -193,9 +193,8 @@ namespace com.cyvilix.reliable
             if (seqNo <= _seqNo)
                 return true;
 
-            // The offset here is one lower than in updateSeqNo, so bit k is tested for seqNo
-            // _seqNo+1+k.
-            offset = (int)((int)seqNo - _seqNo) - 1;
+            // Same offset as in updateSeqNo: bit k is tested for seqNo _seqNo+2+k.
+            offset = (int)((int)seqNo - _seqNo) - 2;
             mask = 1 << offset;
 
             return ((_bitMap & mask) == mask);

@@ -588,16 +588,21 @@ namespace com.cyvilix.reliable
 				Log.Message("Handling Sender Ad Reply");
 			
 			_sender._ackMasterID = mPack.getSenderID();
-			if (!_endPoint._cyvilixEventManager.handleEvent(Sender.GOT_BIND_REPLY))
+			// The event starts the probe timer at once; holding the event lock until the new id
+			// is set keeps the first probe from going out under the old id.
+			lock (_endPoint._cyvilixEventManager)
 			{
-				return true;
+				if (!_endPoint._cyvilixEventManager.handleEvent(Sender.GOT_BIND_REPLY))
+				{
+					return true;
+				}
+				
+				// now remove self from receiver(self) list and assign a new id
+				// do self check to remove the right one
+				_endPoint.removeReceiver(_sender._id);
+				
+				_sender._id = mPack._origSender;
 			}
-			
-			// now remove self from receiver(self) list and assign a new id
-			// do self check to remove the right one
-			_endPoint.removeReceiver(_sender._id);
-			
-			_sender._id = mPack._origSender;
 			if (EndPoint.debug4)
 				Log.Message("Setting self to : " + _sender._id);
 			// set the local position bit map for self

@@ -1,0 +1,164 @@
+namespace com.cyvilix.tests {
+	using System;
+	using System.IO;
+	using IPAddress = System.Net.IPAddress;
+	using Dns = System.Net.Dns;
+	using System.Threading;
+	using com.cyvilix.common;
+	using com.cyvilix.reliable;
+	using Xunit;
+
+	public class ReliableMulticastTests {
+		static ReliableMulticastTests() {
+			if (CyvilixConstants.CyvilixHome == null)
+				CyvilixConstants.CyvilixHome = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			if (CyvilixConstants.HostName == null)
+				CyvilixConstants.HostName = Dns.GetHostName();
+		}
+
+		/// <summary>
+		/// The admin's multicast runner as ack master opens a session for this host and writes a
+		/// record and a file; a member started as the agent's MulticastListener starts it reads
+		/// them, and the next session ends its stream. Port 9927 keeps clear of the admin's 9925.
+		/// </summary>
+		[Fact]
+		public void CopiesRecordAndFileByReliableMulticast() {
+			byte[] file = new byte[150000];
+			new Random(1).NextBytes(file);
+			MemoryStream got = new MemoryStream();
+			ManualResetEvent ended = new ManualResetEvent(false);
+
+			RMCast master = new RMCast("224.0.0.10", 9927);
+			master.setMTU(CyvilixConstants.MulticastMTU);
+			master.setAckMaster();
+			EndPoint._started = false;	// one endpoint per process in the product
+			master.asyncStart();
+			MCastSocketStream writer = new MCastSocketStream(master);
+
+			RMCast member = new RMCast("224.0.0.10", 9927);
+			member.setMTU(CyvilixConstants.MulticastMTU);
+			EndPoint._started = false;
+			member.asyncStart();
+			member.RegisterConnectionCB(delegate(IAsyncConnectionResult ar) {
+				new Thread(delegate() {
+					MCastSocketStream reader = new MCastSocketStream(member);
+					byte[] buf = new byte[8192];
+					int n;
+					while ((n = reader.Read(buf, 0, buf.Length)) > 0) got.Write(buf, 0, n);
+					if (got.Length > 0) ended.Set();
+				}) { IsBackground = true }.Start();
+			}, null);
+
+			try {
+				string[] hosts = { ((RemoteEndPoint)CyvilixConstants.HostName).Hostname };
+				Assert.Equal(hosts, master.sessionRestart(hosts));
+				writer.Write(file, 0, 100);
+				writer.Write(file, 100, file.Length - 100);
+				master.waitUntilSent();
+				master.sessionRestart(hosts);
+				Assert.True(ended.WaitOne(10000));
+				Assert.Equal(file, got.ToArray());
+			} finally {
+				EndPoint._started = false;	// leaves the admin's own endpoint free to start
+			}
+		}
+
+		/// <summary>
+		/// A data packet keeps its header fields and data across the wire; an ack carries its
+		/// stable numbers and bitmap.
+		/// </summary>
+		[Fact]
+		public void PacketsRoundTrip() {
+			byte[] buf = new byte[300];
+			new Random(2).NextBytes(buf);
+			CyviLixPacket data = new CyviLixPacket(7, 42, 201, IPAddress.Loopback, 9927, buf, 100, 150, true);
+			data.prepareRetran();
+			buf[100]++;	// the packet holds its own copy
+			CyviLixPacket got = new CyviLixPacket(data.createRetran(true));
+			Assert.True(got.isRetransmission() && got._packNoEnd);
+			Assert.Equal(new object[] { (ushort)7, 42u, (ushort)201, (ushort)7, (ushort)150 },
+				new object[] { got._senderID, got._seqNo, got._sessionID, got._origSender, got._dataLength });
+			Assert.Equal(CyviLixPacket.NEED_IMMEDIATE_ACK, got._secondLevelFlags);
+			buf[100]--;
+			Assert.Equal(new ArraySegment<byte>(buf, 100, 150), new ArraySegment<byte>(got._finalData, 20, 150));
+
+			CyviLixPacket ack = new CyviLixPacket(new CyviLixPacket(9, 0, 201, IPAddress.Loopback, 12494)
+				.createDataAck(7, 40, 38, 5, 1234, true));
+			Assert.True(ack.isDataAck() && ack.isAckForOrigSender());
+			Assert.Equal(new object[] { (ushort)9, (ushort)7, 40u, 38u, 5u, 1234u },
+				new object[] { ack._senderID, ack._origSender, ack._lastStableSeqNo, ack._drStableSeqNo, ack._bitMap, ack._tSval });
+		}
+
+		/// <summary>
+		/// close wakes a reader blocked on an empty queue; closeWhenDone (a new session) still
+		/// hands out what is queued before the end.
+		/// </summary>
+		[Fact]
+		public void QueueCloseEndsBlockedReaders() {
+			MPQueue q = new MPQueue();
+			object got = "none";
+			Thread reader = new Thread(delegate() { got = q.remove(); });
+			reader.Start();
+			Thread.Sleep(200);
+			q.close();
+			Assert.True(reader.Join(2000));
+			Assert.Null(got);
+
+			q = new MPQueue();
+			q.add("last");
+			q.closeWhenDone();
+			Assert.Equal("last", q.remove());
+			Assert.Null(q.remove());
+		}
+
+		/// <summary>
+		/// A receiver marks packets that arrive ahead of a gap and knows them when they come again,
+		/// so its acks report them and repeats are not taken as new.
+		/// </summary>
+		[Fact]
+		public void ReceiverTracksPacketsAfterAGap() {
+			Receiver r = new Receiver(7, 10, null, null, 64);
+			Assert.Equal(Receiver.NEED_NACK, r.updateSeqNo(13));
+			Assert.Equal(Receiver.NEED_NACK, r.updateSeqNo(12));
+			Assert.Equal(Receiver.PACK_ALREADY_EXISTS, r.updateSeqNo(13));
+			Assert.Equal(3u, r._bitMap);
+			Assert.Equal(Receiver.GOT_NEXT, r.updateSeqNo(11));
+		}
+
+		/// <summary>
+		/// An ack from the only child moves the sender's stable point; three repeats of it resend
+		/// the first unacked packet on the group.
+		/// </summary>
+		[Fact]
+		public void AckMovesStablePointAndRepeatedAcksRetransmit() {
+			IPAddress group = IPAddress.Parse("224.0.0.10");
+			EndPoint ep = new EndPoint(group, 9928, new MPQueue(), 1);
+			ep._sockOut = new MulticastSocket(group, 9928);
+			MulticastSocket listen = new MulticastSocket(9928);
+			listen.joinGroup(group);
+			listen.sock.ReceiveTimeout = 5000;
+			Sender s = ep._sender;
+			Receiver self = ep.lookupReceiver(s._id);
+			Receiver child = ep.lookupReceiver((ushort)(s._id + 1));
+			child._positionBitMap = 2;
+			self._masterPositionBitMap = 2;
+			for (int i = 0; i < 3; i++) {
+				CyviLixPacket p = new CyviLixPacket(s._id, self.getNextSeqNo(), s._sessionID, group, 9928, new byte[10], 0, 10, false);
+				p.prepareRetran();
+				self.updateCache(p);
+			}
+			CyviLixPacket ack = new CyviLixPacket(new CyviLixPacket(child._id, 0, s._sessionID, IPAddress.Loopback, 1)
+				.createDataAck(s._id, 1, 1, 0, 0, false));
+			Assert.Equal(Sender.NEED_RETRAN, s.updateSenderDRSeqNo(self, child, ack));
+			Assert.Equal(1u, self._drStableSeqNo);
+			s.updateSenderDRSeqNo(self, child, ack);
+			s.updateSenderDRSeqNo(self, child, ack);
+			Assert.Equal(Sender.NEED_RETRAN, s.updateSenderDRSeqNo(self, child, ack));
+			DatagramPacket resent = new DatagramPacket(new byte[EndPoint.MTU], EndPoint.MTU);
+			listen.receive(resent);
+			Assert.Equal(2u, new CyviLixPacket(resent).getSeqNo());
+			listen.close();
+			ep._sockOut.close();
+		}
+	}
+}
