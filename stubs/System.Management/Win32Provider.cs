@@ -25,7 +25,14 @@ namespace System.Management
 					break;
 				case "win32_process":
 					foreach (Process p in Process.GetProcesses())
-						found.Add(Instance("Win32_Process", "Name", p.ProcessName, "ProcessId", (uint)p.Id));
+						try
+						{
+							found.Add(Instance("Win32_Process", "Name", p.ProcessName, "ProcessId", (uint)p.Id));
+						}
+						catch (InvalidOperationException)
+						{
+							// it ended while the list was taken
+						}
 					break;
 				case "win32_service":
 					foreach (string[] row in Rows("service"))
@@ -68,9 +75,10 @@ namespace System.Management
 						lock (StubState.Lock)
 						{
 							List<string[]> rows = StubState.Load();
-							string name = Path.GetFileNameWithoutExtension(package);
+							string file = Path.GetFileName(package.Replace('\\', '/')); // a Windows path too
+							string name = Path.GetFileNameWithoutExtension(file);
 							if (StubState.Find(rows, "product", name, false) == null)
-								rows.Add(new string[] { "product", name, Path.GetFileName(package), DateTime.Now.ToString("yyyyMMdd") });
+								rows.Add(new string[] { "product", name, file, DateTime.Now.ToString("yyyyMMdd") });
 							StubState.Save(rows);
 						}
 					break;

@@ -86,6 +86,39 @@ namespace com.cyvilix.tests
 		}
 
 		[Fact]
+		public void GetRemoteServicesListsTheHostsServices()
+		{
+			Assert.Equal("LorleNex", com.cyvilix.admin.RemoteQueryManager.GetRemoteServices(Environment.MachineName)[0].DisplayName);
+		}
+
+		/// <summary>
+		/// Client-Admin, Install Agent By WMI: the runtime first, as the host lacks it, then the agent's
+		/// msi, both from the console's CA folder.
+		/// </summary>
+		[Fact]
+		public void InstallAgentInstallsTheRuntimeThenTheAgent()
+		{
+			string home = CyvilixConstants.CyvilixHome;
+			CyvilixConstants.CyvilixHome = Path.Combine(Path.GetTempPath(), "wmitest");
+			string[] files = { "netfx.msi", "netfx1.cab", "draveNex.msi" };
+			try
+			{
+				foreach (string file in files)
+					File.WriteAllText(CyvilixConstants.CyvilixHome + "\\CA\\" + file, "package");
+				RemoteServiceController.installAgent(new string[] { "localhost" });
+				Logged("Agent Installed successfully on : localhost");
+				Logged(".NET successfully installed");
+				Assert.Contains("Name: draveNex", WMI.queryInstalledSoftware("localhost"));
+			}
+			finally
+			{
+				foreach (string file in files)
+					File.Delete(CyvilixConstants.CyvilixHome + "\\CA\\" + file);
+				CyvilixConstants.CyvilixHome = home;
+			}
+		}
+
+		[Fact]
 		public void StartOfAnUnknownServiceFails()
 		{
 			RemoteServiceController.manageRemoteServiceAll(new string[] { "localhost" }, "NoSuchService", true);
