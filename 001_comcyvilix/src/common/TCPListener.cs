@@ -61,7 +61,6 @@ namespace com.cyvilix.common
 				_server.Stop();
 
 			_instance = null;
-			_server = null;
 		}
 
 
