@@ -686,7 +686,7 @@ namespace com.cyvilix.admin.commongui
 
             this.HideOnMinimizedViewMenu.Index = 3;
             this.HideOnMinimizedViewMenu.Text = "Hide When Minimized";
-            this.HideOnMinimizedViewMenu.Checked = true;
+            this.HideOnMinimizedViewMenu.Checked = com.cyvilix.admin.common.XmlAdminConfig.HideOnMinimized;
             this.HideOnMinimizedViewMenu.Click +=new System.EventHandler(this.OnHideOnMinimizedViewMenuClick);
 
 
