@@ -50,7 +50,11 @@ namespace com.cyvilix.tests
 			for (int i = 0; i < 150 && Directory.Exists("/proc/" + pid); i++)
 				Thread.Sleep(100);
 			if (Directory.Exists("/proc/" + pid))
+			{
+				// killed all the same, so that it holds no port the next test needs
+				Process.Start("kill", "-9 " + pid).WaitForExit();
 				throw new TimeoutException("The agent did not stop on SIGTERM");
+			}
 		}
 	}
 }
