@@ -144,7 +144,8 @@ namespace com.cyvilix.reliable
 			if (!_started)
 				return;
 			lock (_finishComplete) {
-				_finishCompleteWait = true;
+				// Only a stopper that waits below may hold finish() in its loop.
+				_finishCompleteWait = Thread.CurrentThread != _endPointThread;
 			}
 			_finished = true;
             if (_sockIn != null)

@@ -83,9 +83,10 @@ namespace com.cyvilix.reliable
 			
 			//wait till run terminate fully, only then return from this method.
 			//we need to wait here until run does what it does at the end and exits.
+			//run pulses every 20 ms until then; a run thread aborted at shutdown never does, hence the bound.
 			lock (_finishComplete)
 			{
-				System.Threading.Monitor.Wait(_finishComplete);
+				System.Threading.Monitor.Wait(_finishComplete, 1000);
 				_finishCompleteWait = false;
 			}
 		}
