@@ -23,6 +23,9 @@ namespace com.cyvilix.tests
 		// One session of a member, as the agent's P2pChainListener runs it.
 		static System.Threading.Tasks.Task<byte[]> Member(P2PChainSocket socket)
 		{
+			// The listener thread starts listening, then waits for Accept: a Connect before that is refused.
+			while (!socket._listenerAcceptWaitingNow)
+				Thread.Sleep(10);
 			return System.Threading.Tasks.Task.Run(() =>
 			{
 				P2PChainSocketStream stream = new P2PChainSocketStream(socket);
