@@ -54,7 +54,7 @@ namespace com.cyvilix.tests
 		[InlineData(1, "Name: LorleNex")]
 		[InlineData(2, "Select Hosts from the AllTab to view Installed Software")]
 		[InlineData(3, "HotFixID: KB100")]
-		[InlineData(4, "Name: mono")]
+		[InlineData(4, "ProcessId: 1\t")]
 		public void QueryShowsEachHost(int query, string expected)
 		{
 			Action<string[]>[] queries = { RemoteServiceController.queryDisk, RemoteServiceController.queryService,
