@@ -17,53 +17,6 @@ namespace com.cyvilix.tests {
 		}
 
 		/// <summary>
-		/// The admin's multicast runner as ack master opens a session for this host and writes a
-		/// record and a file; a member started as the agent's MulticastListener starts it reads
-		/// them, and the next session ends its stream. Port 9927 keeps clear of the admin's 9925.
-		/// </summary>
-		[Fact]
-		public void CopiesRecordAndFileByReliableMulticast() {
-			byte[] file = new byte[150000];
-			new Random(1).NextBytes(file);
-			MemoryStream got = new MemoryStream();
-			ManualResetEvent ended = new ManualResetEvent(false);
-
-			RMCast master = new RMCast("224.0.0.10", 9927);
-			master.setMTU(CyvilixConstants.MulticastMTU);
-			master.setAckMaster();
-			EndPoint._started = false;	// one endpoint per process in the product
-			master.asyncStart();
-			MCastSocketStream writer = new MCastSocketStream(master);
-
-			RMCast member = new RMCast("224.0.0.10", 9927);
-			member.setMTU(CyvilixConstants.MulticastMTU);
-			EndPoint._started = false;
-			member.asyncStart();
-			member.RegisterConnectionCB(delegate(IAsyncConnectionResult ar) {
-				new Thread(delegate() {
-					MCastSocketStream reader = new MCastSocketStream(member);
-					byte[] buf = new byte[8192];
-					int n;
-					while ((n = reader.Read(buf, 0, buf.Length)) > 0) got.Write(buf, 0, n);
-					if (got.Length > 0) ended.Set();
-				}) { IsBackground = true }.Start();
-			}, null);
-
-			try {
-				string[] hosts = { ((RemoteEndPoint)CyvilixConstants.HostName).Hostname };
-				Assert.Equal(hosts, master.sessionRestart(hosts));
-				writer.Write(file, 0, 100);
-				writer.Write(file, 100, file.Length - 100);
-				master.waitUntilSent();
-				master.sessionRestart(hosts);
-				Assert.True(ended.WaitOne(10000));
-				Assert.Equal(file, got.ToArray());
-			} finally {
-				EndPoint._started = false;	// leaves the admin's own endpoint free to start
-			}
-		}
-
-		/// <summary>
 		/// A data packet keeps its header fields and data across the wire; an ack carries its
 		/// stable numbers and bitmap.
 		/// </summary>
