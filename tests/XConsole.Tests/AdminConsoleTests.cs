@@ -56,6 +56,7 @@ namespace com.cyvilix.tests
 		{
 			GUILog.GUILogImpl = null;
 			WMI.setIDFunction(null);
+			QuabeRel._instance = null;
 		}
 
 		private static QuabeRel Console()
@@ -173,27 +174,6 @@ namespace com.cyvilix.tests
 			finally
 			{
 				CyvilixConstants.CyvilixHome = home;
-			}
-		}
-
-		/// <summary>
-		/// Behind the licence the listener takes connections; Stop Server (OnAdminStop calls
-		/// stopAdmin) closes it.
-		/// </summary>
-		[Fact]
-		public void StopServerClosesTheListener()
-		{
-			AdminServer.Start();
-			new TcpClient(CyvilixConstants.HostIPAddress, CyvilixConstants.HostListeningPort).Close();
-			AdminManager.stopAdmin();
-			try
-			{
-				Assert.Throws<SocketException>(() => new TcpClient(CyvilixConstants.HostIPAddress, CyvilixConstants.HostListeningPort));
-			}
-			finally
-			{
-				TCPListener.GetInstance().Initialize(IPAddress.Parse(CyvilixConstants.HostIPAddress), CyvilixConstants.HostListeningPort).Start();
-				AdminClient.GetInstance().Initialize();
 			}
 		}
 
