@@ -21,6 +21,7 @@ namespace com.cyvilix.tests
 
 		public WMITests()
 		{
+			AdminServer.Start();
 			Environment.SetEnvironmentVariable("CYVILIX_STUB_STATE", _state);
 			File.WriteAllText(_state, "service\tLorleNex\tLorleNex\tStopped\nhotfix\tKB100\tSecurity Update\n");
 			GUILog.GUILogImpl = this;
