@@ -50,6 +50,8 @@ namespace com.cyvilix.tests
 			CyvilixConstants.PGMAddress = config.transportParams.pgmAddress;
 			CyvilixConstants.PGMPort = config.transportParams.pgmPort;
 			CyvilixConstants.P2pChainPort = config.transportParams.p2pChainPort;
+			// as setupAdmin does; it loads the config above while the home folder is this one
+			ActivityTimer.calledOnce = true;
 
 			TCPListener.GetInstance().Initialize(IPAddress.Parse(CyvilixConstants.HostIPAddress), CyvilixConstants.HostListeningPort).Start();
 			AdminClient.GetInstance().Initialize();
