@@ -109,7 +109,9 @@ namespace System.Management
 					}
 					break;
 				case "Win32_Process.Terminate":
-					Process.GetProcessById((int)(uint)target["ProcessId"]).Kill();
+					Process victim = Process.GetProcessById((int)(uint)target["ProcessId"]);
+					victim.Kill();
+					victim.WaitForExit(5000);
 					break;
 				default:
 					throw new ManagementException("Method not found");
