@@ -100,7 +100,7 @@ namespace com.cyvilix.tests
 		public void InstallAgentInstallsTheRuntimeThenTheAgent()
 		{
 			string home = CyvilixConstants.CyvilixHome;
-			CyvilixConstants.CyvilixHome = Path.Combine(Path.GetTempPath(), "wmitest");
+			CyvilixConstants.CyvilixHome = Path.Combine(AdminServer.Home, "wmitest");
 			string[] files = { "netfx.msi", "netfx1.cab", "draveNex.msi" };
 			try
 			{
