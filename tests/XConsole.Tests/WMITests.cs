@@ -149,7 +149,7 @@ namespace com.cyvilix.tests
 		[Fact]
 		public void StartProcessRunsItAndEndProcessEndsIt()
 		{
-			string exe = Path.Combine(Path.GetTempPath(), "wmitestsleep");
+			string exe = Path.Combine(AdminServer.Home, "wmitestsleep");
 			File.Copy("/bin/sleep", exe, true);
 			RemoteServiceController.createRemoteProcess(new string[] { "localhost" }, exe, "300");
 			Logged("Process created successfully");
