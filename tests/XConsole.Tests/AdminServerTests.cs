@@ -86,16 +86,18 @@ namespace com.cyvilix.tests
 		}
 
 		/// <summary>
-		/// A subnet's hosts that answer go to the PingHandler, network and broadcast addresses left out.
+		/// A subnet's hosts that answer go to the PingHandler, network and broadcast addresses left out;
+		/// an entry that can't be read is skipped, and the sweep goes on with the others.
 		/// Without the console the handler's own worker takes the first address ever queued and waits.
 		/// </summary>
 		[Fact]
-		public void PingSweepHandsTheSubnetsAnsweringHostsToThePingHandler()
+		public void PingSweepSkipsABadEntryAndHandsTheSubnetsAnsweringHostsToThePingHandler()
 		{
 			AdminServer.Start();
 			PingHandler handler = PingHandler.GetInstance();
 			// the form's Add Subnet (the config class is internal to the admin)
 			Type config = typeof(TaskManager).Assembly.GetType("com.cyvilix.admin.common.XmlAdminConfig");
+			config.GetMethod("AddIPAndMask").Invoke(null, new object[] { "127.0.0.0", "not-a-mask" });
 			config.GetMethod("AddIPAndMask").Invoke(null, new object[] { "127.0.0.0", "255.255.255.252" });
 			List<string> found = new List<string>();
 			try

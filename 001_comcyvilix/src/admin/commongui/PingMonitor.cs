@@ -21,7 +21,7 @@ namespace com.cyvilix.admin.commongui
 		{
 			lock (sweepLock)
 			{
-				// A sweep already under way covers the new request too.
+				// A sweep already under way pings the list as it stood when that sweep began.
 				if (_sweep != null && _sweep.IsAlive)
 					return;
 				_stop = false;
@@ -47,8 +47,18 @@ namespace com.cyvilix.admin.commongui
 				IPAndMask[] masks = XmlAdminConfig.Masks;
 				for (int i = 0; masks != null && i < masks.Length && !_stop; i++)
 				{
-					uint mask = ToUint(ParseMask(masks[i].mask));
-					uint network = ToUint(IPAddress.Parse(masks[i].ip)) & mask;
+					uint mask, network;
+					try
+					{
+						mask = ToUint(ParseMask(masks[i].mask));
+						network = ToUint(IPAddress.Parse(masks[i].ip)) & mask;
+					}
+					catch (Exception e)
+					{
+						// An entry that can't be read is skipped; the others are still pinged.
+						Log.Warning("Ping of " + masks[i].ip + "/" + masks[i].mask + " failed", e);
+						continue;
+					}
 					// The network and broadcast addresses are left out.
 					for (uint host = network + 1; host < (network | ~mask) && !_stop; host++)
 						Answer(pinger, FromUint(host));
