@@ -68,14 +68,14 @@ namespace System.Management
 					ret = SetState((string)target["Name"], "Stopped", 5);
 					break;
 				case "Win32_Product.Install":
-					string package = (string)args[0];
+					string package = ((string)args[0]).Replace('\\', '/'); // Windows reads \ as a separator too
 					if (!File.Exists(package))
 						ret = 1619;
 					else
 						lock (StubState.Lock)
 						{
 							List<string[]> rows = StubState.Load();
-							string file = Path.GetFileName(package.Replace('\\', '/')); // a Windows path too
+							string file = Path.GetFileName(package);
 							string name = Path.GetFileNameWithoutExtension(file);
 							if (StubState.Find(rows, "product", name, false) == null)
 								rows.Add(new string[] { "product", name, file, DateTime.Now.ToString("yyyyMMdd") });

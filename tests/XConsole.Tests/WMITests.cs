@@ -101,20 +101,21 @@ namespace com.cyvilix.tests
 		{
 			string home = CyvilixConstants.CyvilixHome;
 			CyvilixConstants.CyvilixHome = Path.Combine(AdminServer.Home, "wmitest");
-			string[] files = { "netfx.msi", "netfx1.cab", "draveNex.msi" };
+			string ca = Directory.CreateDirectory(Path.Combine(CyvilixConstants.CyvilixHome, "CA")).FullName;
 			try
 			{
-				foreach (string file in files)
-					File.WriteAllText(CyvilixConstants.CyvilixHome + "\\CA\\" + file, "package");
+				foreach (string file in new string[] { "netfx.msi", "netfx1.cab", "draveNex.msi" })
+					File.WriteAllText(Path.Combine(ca, file), "package");
 				RemoteServiceController.installAgent(new string[] { "localhost" });
 				Logged("Agent Installed successfully on : localhost");
 				Logged(".NET successfully installed");
-				Assert.Contains("Name: draveNex", WMI.queryInstalledSoftware("localhost"));
+				string installed = WMI.queryInstalledSoftware("localhost");
+				Assert.Contains("Name: netfx\t", installed);
+				Assert.Contains("Name: draveNex", installed);
 			}
 			finally
 			{
-				foreach (string file in files)
-					File.Delete(CyvilixConstants.CyvilixHome + "\\CA\\" + file);
+				Directory.Delete(ca, true);
 				CyvilixConstants.CyvilixHome = home;
 			}
 		}
