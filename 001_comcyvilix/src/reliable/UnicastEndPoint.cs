@@ -81,8 +81,7 @@ namespace com.cyvilix.reliable
 			{
 			}
 			
-			//wait till run terminate fully, only then return from this method.
-			//we need to wait here until run does what it does at the end and exits.
+			//wait, at most 1 s, till run does what it does at the end and exits.
 			//run pulses every 20 ms until then; a run thread aborted at shutdown never does, hence the bound.
 			lock (_finishComplete)
 			{

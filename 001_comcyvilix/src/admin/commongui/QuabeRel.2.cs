@@ -57,12 +57,12 @@ namespace com.cyvilix.admin.commongui
 					try
 					{
 						PingMonitor.syncStop();
-						com.cyvilix.admin.common.AdminManager.stopAdmin();
 					}
 					catch (Exception exc)
 					{
 						Log.Error("Cyvilix ErrorCode MPAD 4323. error thrown while shutting down ping server", exc);
 					}
+					com.cyvilix.admin.common.AdminManager.stopAdmin();
 					// Cleared before the handlers are torn down, so that code checking
 					// _serverRunning, such as OnRemoteCopyExecute, refuses new work from this
 					// point on.
