@@ -213,7 +213,7 @@ namespace com.cyvilix.tests
 
 			// an agent's TcpPing of a known host that its own ping missed
 			RemoteEndPointHandler hosts = RemoteEndPointHandler.GetInstance();
-			hosts.AddRemoteClient(Host, true);
+			hosts.AddRemoteClient(Host, false);
 			try
 			{
 				Until(() => hosts.isOffline(Host));
