@@ -47,6 +47,30 @@ namespace com.cyvilix.tests
 		}
 
 		[Fact]
+		public void GetTaskStatusLogsAReplyThatIsNoRecord()
+		{
+			TcpListener admin = new TcpListener(IPAddress.Loopback, 0);
+			admin.Start();
+			Thread replier = new Thread(() =>
+			{
+				using (TcpClient client = admin.AcceptTcpClient())
+				{
+					new TaskRecord(client.GetStream());
+					client.GetStream().Write(new byte[] { 1, 2 }, 0, 2);
+				}
+			});
+			replier.Start();
+
+			XConsoleService api = new XConsoleService("localhost", ((IPEndPoint)admin.LocalEndpoint).Port);
+			string log = Path.Combine(CyvilixConstants.CyvilixHome, "logs", "cyviLixLog.txt");
+			int logged = File.Exists(log) ? File.ReadAllText(log).Length : 0;
+			Assert.Throws<CyvilixException>(() => api.GetTaskService().GetTaskStatus("no-record"));
+			Assert.True(replier.Join(10000));
+			admin.Stop();
+			Assert.Contains("SCXP 1301", File.ReadAllText(log).Substring(logged));
+		}
+
+		[Fact]
 		public void CreateFileCopyTaskSendsARecordTheAdminReads()
 		{
 			TcpListener admin = new TcpListener(IPAddress.Loopback, 0);

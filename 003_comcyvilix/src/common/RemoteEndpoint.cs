@@ -102,8 +102,8 @@ namespace com.cyvilix.common
 
 		/// <summary>
 		/// Checks the cache for the uppercased name, then for the resolved host name, then for the
-		/// address. A hit is refreshed and also stored under the requested name. A miss or any
-		/// exception builds a new endpoint, which resolves the name again.
+		/// address. A hit is refreshed and also stored under the requested name. A miss builds a new
+		/// endpoint, which resolves the name again.
 		/// </summary>
 		public static implicit operator RemoteEndPoint( String name )
 		{
@@ -116,7 +116,9 @@ namespace com.cyvilix.common
 			
 			try
 			{
-				if (_sHosts.ContainsKey (name))
+				// An endpoint whose resolve failed is resolved again; while that still fails, the
+				// same endpoint is returned.
+				if (_sHosts.ContainsKey (name) && ((RemoteEndPoint)_sHosts[name]).Resolved)
 					return (RemoteEndPoint)_sHosts[name];
 				else
 				{
@@ -144,7 +146,11 @@ namespace com.cyvilix.common
 					}
 				}
 			}
-			catch(Exception) {}
+			catch(Exception)
+			{
+				if (_sHosts.ContainsKey (name))
+					return (RemoteEndPoint)_sHosts[name];
+			}
 
 			if (name == null)
 				name = String.Empty;
@@ -186,8 +192,8 @@ namespace com.cyvilix.common
 			RemoteEndPoint rep1 = new RemoteEndPoint(ip1);
 			RemoteEndPoint rep2 = new RemoteEndPoint(ip2);
 
-			// Plain string equality, so two different spellings of one address compare unequal.
-			return ip1 == ip2;
+			// Equal spellings, or names that resolve to the same address.
+			return ip1 == ip2 || (rep1.IPAddress != null && rep1.IPAddress.Equals(rep2.IPAddress));
 		}
 
 		public override String ToString()

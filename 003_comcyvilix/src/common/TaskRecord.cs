@@ -118,13 +118,13 @@ namespace com.cyvilix.common
       {
         CreateDefaultXml();
 
-        saveLocally = save;
-        if ( saveLocally )
-           initializeFile(id, name); 
-
         xml.taskIdentifier.id = id;
         xml.taskIdentifier.name = name;
         xml.taskIdentifier.transportMode = protocol;
+
+        saveLocally = save;
+        if ( saveLocally )
+           initializeFile(id, name); 
 
         
         if ( hostnames != null ) 
@@ -511,6 +511,8 @@ namespace com.cyvilix.common
           
           if ( exceptionMessage != null )
             xml.Receivers[pos].exception = exceptionMessage;
+          if ( exceptionTrace != null )
+            xml.Receivers[pos].exceptionTrace = exceptionTrace;
         
           if ( results != null )
             if ( TaskName == "ListFiles" ) 

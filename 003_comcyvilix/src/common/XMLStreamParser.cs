@@ -58,9 +58,9 @@ namespace com.cyvilix.common
 										}
 										catch (Exception ex)
 										{
-												// Errors are rethrown only once a record with an ID
-												// exists; otherwise they are dropped.
-												if(_adminRecord != null && !(_adminRecord.TaskID == string.Empty))
+												// A record that could not be read, or has no ID, is
+												// logged and the error rethrown to the caller.
+												if(_adminRecord == null || _adminRecord.TaskID == string.Empty)
 												{
 														Log.Error ("Cyvilix ErrorCode SCXP 1301: Empty task from admin.", ex);
 														throw;

@@ -80,14 +80,24 @@ namespace com.cyvilix.xc.api.service
 												{
 																// For multi-homed servers
 																IPHostEntry ipHostInfo = Dns.Resolve(CyvilixConstants.AdminHostName);
+																tcpClient = null;
+																SocketException refused = null;
 
 																foreach(IPAddress ipAddress in ipHostInfo.AddressList) 
 																{
 																				IPEndPoint ipe = new IPEndPoint(ipAddress,CyvilixConstants.AdminListeningPort);
 																				Socket tcpTempClient = new Socket(ipe.AddressFamily,SocketType.Stream,ProtocolType.Tcp);                            
-																				// A refused address throws here, ending the loop
-																				// before later addresses are tried.
-																				tcpTempClient.Connect(ipe);
+																				// A refused address is closed and the next one tried.
+																				try
+																				{
+																								tcpTempClient.Connect(ipe);
+																				}
+																				catch (SocketException se)
+																				{
+																								tcpTempClient.Close();
+																								refused = se;
+																								continue;
+																				}
 
 																				if(tcpTempClient.Connected)
 																				{
@@ -95,6 +105,8 @@ namespace com.cyvilix.xc.api.service
 																								break;
 																				}
 																}		
+																if(tcpClient == null)
+																				throw refused;
 
 												}
 												catch (Exception e) 
