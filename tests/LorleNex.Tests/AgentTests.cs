@@ -8,6 +8,7 @@ using System.Threading;
 using com.cyvilix.agent;
 using com.cyvilix.admin.common;
 using com.cyvilix.common;
+using com.cyvilix.pgm;
 using Microsoft.CSharp;
 using Xunit;
 
@@ -15,7 +16,8 @@ namespace com.cyvilix.tests
 {
 	/// <summary>
 	/// The agent's jobs as the admin drives them: a record (and its file bytes) sent to the agent's
-	/// TCPListener on 65000, the reply read back from the same socket.
+	/// TCPListener on 65000, the reply read back from the same socket; or sent by PGM, the file it
+	/// writes showing the job done.
 	/// </summary>
 	public class AgentTests
 	{
@@ -143,8 +145,10 @@ namespace com.cyvilix.tests
 			Assert.True(File.Exists(marker));
 		}
 
-		[Fact]
-		public void TcpPingRegistersTheAdminItNames()
+		/// <summary>
+		/// The admin's TcpPing, which names its transports: the agent starts their listeners.
+		/// </summary>
+		static TaskRecord Register()
 		{
 			CyvilixConstants.McastAddress = "224.0.0.10";
 			CyvilixConstants.McastPort = 9925;
@@ -155,10 +159,64 @@ namespace com.cyvilix.tests
 			task.SenderHostname = "LOCALHOST";
 			task.SenderIP = "127.0.0.1";
 			task.SenderPort = 65011;
-			Assert.Equal("Success", Send(task, null).SenderTaskStatus);
+			return Send(task, null);
+		}
+
+		/// <summary>
+		/// A FileCopy of a few bytes to Dir by PGM, as the admin's PGM runner sends it (a session of
+		/// its own); true once the file is there whole.
+		/// </summary>
+		static bool PgmCopyArrives(string name)
+		{
+			Task task = new Task(Guid.NewGuid().ToString(), "FileCopy", "PGM", null, false);
+			task.CopyFileName = name;
+			task.CopyFileLocalDir = Dir;
+			task.CopyFileRemoteDir = Dir;
+			task.CopyFileSize = 3;
+			using (PGMSocketStream stream = new PGMSocketStream(new PGMSender(CyvilixConstants.PGMAddress, CyvilixConstants.PGMPort)))
+			{
+				task.execute(stream);
+				stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+			}
+			string file = Path.Combine(Dir, name);
+			for (int i = 0; i < 50; i++, Thread.Sleep(100))
+				if (File.Exists(file) && new FileInfo(file).Length == 3)
+					return true;
+			return false;
+		}
+
+		[Fact]
+		public void TcpPingRegistersTheAdminItNames()
+		{
+			Assert.Equal("Success", Register().SenderTaskStatus);
 			Assert.Equal("127.0.0.1", TCPClient.GetInstance().AdminHostIP);
 			Assert.Equal("LOCALHOST", TCPClient.GetInstance().AdminHostname);
 			Assert.True(P2pChainListener.GetInstance().IsActive());
+		}
+
+		[Fact]
+		public void PgmJobsRunOneAfterAnotherUntilStopStopsTheListeners()
+		{
+			Assert.Equal("Success", Register().SenderTaskStatus);
+			// more sessions than the PGM stand-in has sockets: each must be closed after its job
+			for (int i = 0; i < 70; i++)
+				Assert.True(PgmCopyArrives("pgm" + i + ".bin"));
+			Assert.True(MulticastListener.GetInstance().IsActive());
+			Assert.True(PGMListener.GetInstance().IsActive());
+
+			DraveNex.GetInstance().Stop(); // as the service's OnStop
+			Assert.False(MulticastListener.GetInstance().IsActive());
+			Assert.False(PGMListener.GetInstance().IsActive());
+			// the PGM listener, already waiting in Accept, takes one more session and then ends
+			Assert.True(PgmCopyArrives("after-stop.bin"));
+			Assert.False(PgmCopyArrives("after-stop-2.bin"));
+
+			// the TCP listener stopped with them: restarted, it serves the next request
+			DraveNex.GetInstance().ReStartTCPListener();
+			DraveNex.GetInstance().ReStartTCPClient();
+			Task task = NewTask("ListFiles");
+			task.ListFilesDirName = Dir;
+			Assert.Equal("Success", Send(task, null).SenderTaskStatus);
 		}
 
 		[Fact]

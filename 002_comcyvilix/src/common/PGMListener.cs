@@ -72,7 +72,7 @@ namespace com.cyvilix.common
         // thread
         private void Run()
         {
-            for ( ; ;)                
+            while (_running)
             {
                 // connection socket
                 _socket.Accept();
@@ -89,19 +89,17 @@ namespace com.cyvilix.common
                 catch (SocketException se)
                 {
                     Log.Error("Cyvilix ErrorCode: APGL1001: SocketException while processing client request ", se);
-                    throw;
                 }
                 catch (ObjectDisposedException e)
                 {
                     Log.Error("Cyvilix ErrorCode: APGL1002. General exception", e);
-                    throw;
                 }
                 catch (Exception e)
                 {
                     Log.Error("Cyvilix ErrorCode: APGL1003. General exception", e);
-                    throw;
                 }
                 
+                stream.Close();
                 Log.Message("Done with an pgm job");
             }
         }
