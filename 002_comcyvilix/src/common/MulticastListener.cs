@@ -79,6 +79,9 @@ namespace com.cyvilix.common
 
         private void handleMcastCB(IAsyncConnectionResult ar)
         {
+            if (!_running)
+                return;
+
             Log.Message("Handling mcast cb");
              Thread t = new Thread(new ThreadStart(Run));
              Log.Message("Starting new thread");
@@ -103,17 +106,14 @@ namespace com.cyvilix.common
             catch (SocketException se)
             {
                 Log.Error("Cyvilix ErrorCode: AGML 1001: SocketException while processing client request ", se);
-                throw;
             }
             catch (ObjectDisposedException e)
             {
                 Log.Error("Cyvilix ErrorCode: AGML 1002: General exception", e);
-                throw;
             }
             catch (Exception e)
             {
                 Log.Error("Cyvilix ErrorCode: AGML 1003: General exception", e);
-                throw;
             }
 
             Log.Message("Done with an mcast job and thread");

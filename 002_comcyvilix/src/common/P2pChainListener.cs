@@ -79,17 +79,14 @@ namespace com.cyvilix.common
                 catch (SocketException se)
                 {
                     Log.Error("Cyvilix ErrorCode APCL1001: SocketException while processing client request ", se);
-                    throw;
                 }
                 catch (ObjectDisposedException e)
                 {
                     Log.Error("Cyvilix ErrorCode APCL1002: General exception", e);
-                    throw;
                 }
                 catch (Exception e)
                 {
                     Log.Error("Cyvilix ErrorCode APCL1002: General exception", e);
-                    throw;
                 }
 
 
