@@ -283,8 +283,8 @@ namespace com.cyvilix.agent
             {
                 Log.Message("Process ID: (created by install exe)" + install.Id + " has exited " + install.HasExited);
 
-                String postQFE = WMI.queryQFE(CyvilixConstants.HostName);
-                String postModifySoftware = WMI.queryInstalledSoftware(CyvilixConstants.HostName);
+                String postQFE = String.Empty;
+                String postModifySoftware = String.Empty;
 
                 //diff using qfes
 

@@ -17,9 +17,12 @@ namespace com.cyvilix.agent
         }
         public static TaskHandler getInstance()
         {
-            if (_agent == null)
+            lock (typeof(TaskHandler))
             {
-                _agent = new TaskHandler();
+                if (_agent == null)
+                {
+                    _agent = new TaskHandler();
+                }
             }
             return _agent;
         }
