@@ -304,12 +304,12 @@ namespace com.cyvilix.reliable
 
 
         /// <summary>
-        /// The timer is advanced on the receiver's own recaller, but the handle is kept in the
-        /// shared _recaller. recall(receiver) therefore cancels only the receiver's stored handle.
+        /// The timer is advanced on the receiver's own recaller, and the handle is kept there, so
+        /// recall(receiver) cancels the receiver's live timer.
         /// </summary>
         public void advanceNewPath(Receiver receiver, uint timer)
         {
-            _recaller = EventManager.shared().advanceTimer(receiver._newPathTimerRecaller,
+            receiver._newPathTimerRecaller = EventManager.shared().advanceTimer(receiver._newPathTimerRecaller,
                 this, receiver, timer);
         }
 

@@ -56,15 +56,15 @@ namespace com.cyvilix.reliable
                 _endPoint.send(reply, (ushort)_sender._levelTTL);
                 reply._data = null;
                 reply = null;
-                // Re-arming and the TTL increment happen only when the send succeeds. An error is
-                // logged only at debug6 and stops the probe cycle.
-                scheduleProbe(_sender, 300);
+                // The TTL increment happens only when the send succeeds. An error is logged only
+                // at debug6, and the same TTL is probed again at the next tick.
                 _sender._levelTTL++;
             }//end try
             catch (Exception e)
             {
                 if (EndPoint.debug6) Log.Error("CyviLix ErrorCode: PRBT1001", e);
             }
+            scheduleProbe(_sender, 300);
         }//end handleTimerEvent
 
 

@@ -447,10 +447,10 @@ namespace com.cyvilix.reliable{
                     if(origSender._id!=_id)
                         _endPoint.sendDataAck(origSender,mPack._tSval, mPack.isAckForOrigSender());
                     origSender._retranTimer.advanceRetran(getRto());
+                    receiver._dupacks=0;
                     // When everything sent is stable, nothing is left to retransmit.
                     if(origSender._seqNo==origSender._drStableSeqNo)
                         return IGNORE;
-                    receiver._dupacks=0;
                     return NEED_RETRAN;
                 } else if(ackno<origSender._drStableSeqNo) {
                     if(EndPoint.debug5) {
@@ -598,6 +598,7 @@ namespace com.cyvilix.reliable{
                     origSender._deadCounter=0;
                     origSender._deadWaitTime=0;
                     origSender._deadBitMap = 0;
+                    _dupAcks=0;
                     origSender.updateWindow(origSender._drStableSeqNo);
                     origSender._drNextBitMap = 0;
                     origSender._leastDrStableSeqNo=Int32.MaxValue;
@@ -634,7 +635,6 @@ namespace com.cyvilix.reliable{
                     if(origSender._seqNo==origSender._drStableSeqNo)
                         return IGNORE;
                     if(_congestionState ==FAST_RETRANSMIT) {
-                        _dupAcks=0;
                         // Partial ack during recovery. The window and the bitmap cursor shrink by
                         // the number of packets newly made stable, which keeps the cursor relative
                         // to the new stable point. For example, _fastStable=100 and ackno=104 take

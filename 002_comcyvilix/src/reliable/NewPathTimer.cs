@@ -214,9 +214,9 @@ namespace com.cyvilix.reliable
 
         public void advanceNewPath(Receiver receiver, uint timer)
         {
-            // The returned recaller goes into the shared _recaller field, not into the receiver's
-            // own _newPathTimerRecaller, which recall() reads.
-            _recaller = EventManager.shared().advanceTimer(receiver._newPathTimerRecaller, this, receiver, timer);
+            // The returned recaller goes into the receiver's own _newPathTimerRecaller, which
+            // recall() reads.
+            receiver._newPathTimerRecaller = EventManager.shared().advanceTimer(receiver._newPathTimerRecaller, this, receiver, timer);
         }
 
         public void recall(Receiver receiver)

@@ -61,15 +61,15 @@ namespace com.cyvilix.reliable
                                 _endPoint.send(packet, (uint)(ushort)_sender._levelTTL);
                 packet._data = null;
                 packet = null;
-                scheduleProbe(_sender, 300);
-                // The TTL goes up only after a send without error; after an exception it is
-                // neither raised nor scheduled again, so probing stops.
+                // The TTL goes up only after a send without error; after an exception the same
+                // TTL is probed again at the next tick.
                 _sender._levelTTL++;
             }
             catch (Exception e)
             {
                 if (EndPoint.debug6) Log.Error("CyviLix ErrorCode: PRBT1001", e);
             }
+            scheduleProbe(_sender, 300);
         }
 
         public void scheduleProbe(Sender sender, System.Int32 timer)
