@@ -61,13 +61,14 @@ namespace com.cyvilix.reliable
             CyviLixPacket packet;
 
             if (EndPoint.debug) Log.Message("sendNagleMPQueue");
-            // The sequence number is taken before the window lock, so each flushed batch takes
-            // exactly one number even if caching then has to wait.
-            packet = new CyviLixPacket(_sender._id, _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address,
-            _endPoint._port);
 
             lock (_origSender._window)
             {             
+                // The sequence number is taken under the window lock, so each flushed batch takes
+                // exactly one number of its own even if caching then has to wait.
+                packet = new CyviLixPacket(_sender._id, _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address,
+                _endPoint._port);
+
                 // prepareNagleRetran is expected to drain the queue. Anything left behind is
                 // dropped below so it cannot be sent again inside the next batch.
                 packet.prepareNagleRetran(_queue, _nagleLength);
@@ -131,11 +132,11 @@ namespace com.cyvilix.reliable
         {
             // Sends one buffer without batching. The length is cut to ushort, so only the low 16
             // bits of a length of 65536 or more reach the packet.
-            CyviLixPacket reply = new CyviLixPacket(_sender._id,
-                _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address,
-                _endPoint._port, buff, 0, (ushort)length, false);
             lock (_origSender._window)
             {
+                CyviLixPacket reply = new CyviLixPacket(_sender._id,
+                    _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address,
+                    _endPoint._port, buff, 0, (ushort)length, false);
                 try
                 {
                     // Same bounded wait as the flush path. Here a failed wait is only logged and
@@ -213,11 +214,15 @@ namespace com.cyvilix.reliable
 
                 #region Add the buffer to the Nagle queue and prepare for sending out
                 if (EndPoint.debug) Log.Message("Adding to nagle " + _sender._seqNo);
-                _nagleLength += length;
-                _naglePackets++;
-                dataPacket = new DatagramPacket(buff, length);
+                // The timer thread flushes the batch and resets the counters under the same lock.
+                lock (_origSender._window)
+                {
+                    _nagleLength += length;
+                    _naglePackets++;
+                    dataPacket = new DatagramPacket(buff, length);
 
-                _queue.add(dataPacket);
+                    _queue.add(dataPacket);
+                }
 
                 // The flush timer is re-armed for one RTO after every add, so a steady stream
                 // keeps pushing the flush back until the size limit forces one.

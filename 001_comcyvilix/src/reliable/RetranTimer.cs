@@ -275,58 +275,58 @@ namespace com.cyvilix.reliable
 			lock (_sender._drSync)
 			{
 				if (EndPoint.debug5) com.cyvilix.common.Log.Message("Retrantimerevent Congestion state: "+_sender._congestionState);
-			}
-			pack=null;
-			if (EndPoint.debug5)
-			{
-				com.cyvilix.common.Log.Message("max : "+origSender.snd_max);
-				com.cyvilix.common.Log.Message("dr : "+origSender._drStableSeqNo);
-				com.cyvilix.common.Log.Message("cwnd : "+_sender._cwnd);
-				com.cyvilix.common.Log.Message("forcesend : "+origSender._forceSend);
-				
-			}
-
-			for (int i = 0; i < 3 &&
-				origSender._lastSentSeqNo-origSender._drStableSeqNo<_sender._cwnd; i++)
-			{
-				pack = origSender.getPack(origSender._lastSentSeqNo+1);
-				if ( pack == null ) {
-					checkRetran(_sender.getRto());
-					return;
+				pack=null;
+				if (EndPoint.debug5)
+				{
+					com.cyvilix.common.Log.Message("max : "+origSender.snd_max);
+					com.cyvilix.common.Log.Message("dr : "+origSender._drStableSeqNo);
+					com.cyvilix.common.Log.Message("cwnd : "+_sender._cwnd);
+					com.cyvilix.common.Log.Message("forcesend : "+origSender._forceSend);
+					
 				}
 
-				if(_sender._id==origSender._id)
+				for (int i = 0; i < 3 &&
+					origSender._lastSentSeqNo-origSender._drStableSeqNo<_sender._cwnd; i++)
 				{
-					if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data1  "+pack.getSeqNo());
-				}
-				else
-				{
-					if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data2, "+pack.getSeqNo()); 
-				}
+					pack = origSender.getPack(origSender._lastSentSeqNo+1);
+					if ( pack == null ) {
+						checkRetran(_sender.getRto());
+						return;
+					}
 
-				if (EndPoint.debug1)com.cyvilix.common.Log.Message("Sending Data1,,"+origSender._drStableSeqNo+","+_sender._cwnd+ ","+ pack.getSeqNo() + ","+origSender._lastSentSeqNo);
+					if(_sender._id==origSender._id)
+					{
+						if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data1  "+pack.getSeqNo());
+					}
+					else
+					{
+						if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data2, "+pack.getSeqNo()); 
+					}
 
-				pack._address = _endPoint._address;
-				pack._port = _endPoint._port;
-				pack._senderID = _sender._id;
+					if (EndPoint.debug1)com.cyvilix.common.Log.Message("Sending Data1,,"+origSender._drStableSeqNo+","+_sender._cwnd+ ","+ pack.getSeqNo() + ","+origSender._lastSentSeqNo);
 
-				if ( origSender._id != _sender._id )
-				{
-					origSender._drNextBitMap |= 1;
-					pack._flags |= CyviLixPacket.ACK_FOR_ORIG_SENDER;
-				}
+					pack._address = _endPoint._address;
+					pack._port = _endPoint._port;
+					pack._senderID = _sender._id;
 
-				
-				retransPacket = pack.createRetran();
-				senderSend ( retransPacket, (_sender._id == origSender._id) ? _endPoint.MAX_TTL : _sender._drTTL );
-				origSender._lastSentSeqNo++;
+					if ( origSender._id != _sender._id )
+					{
+						origSender._drNextBitMap |= 1;
+						pack._flags |= CyviLixPacket.ACK_FOR_ORIG_SENDER;
+					}
 
-				if ( origSender._lastSentSeqNo > origSender.snd_max )
-					origSender.snd_max = origSender._lastSentSeqNo;
-				if(origSender._forceSend)
-				{
-					origSender._forceSend=false;
-					break;
+					
+					retransPacket = pack.createRetran();
+					senderSend ( retransPacket, (_sender._id == origSender._id) ? _endPoint.MAX_TTL : _sender._drTTL );
+					origSender._lastSentSeqNo++;
+
+					if ( origSender._lastSentSeqNo > origSender.snd_max )
+						origSender.snd_max = origSender._lastSentSeqNo;
+					if(origSender._forceSend)
+					{
+						origSender._forceSend=false;
+						break;
+					}
 				}
 			}
 
@@ -535,9 +535,6 @@ namespace com.cyvilix.reliable
 						if ( (aliveBitMap & rec._positionBitMap) > 0)
 						{
 							if(EndPoint.debug5) com.cyvilix.common.Log.Message("Receiver dead: "+rec._positionBitMap+" "+rec._unicastAddress);
-							if ( _sender._ackMasterID == rec._id )
-								handleMemberDead(rec._id);
-
 							handleMemberDead(rec._id);
 
 							if((_sender._masterPositionBitMap & rec._positionBitMap) == rec._positionBitMap)

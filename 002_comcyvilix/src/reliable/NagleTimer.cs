@@ -67,8 +67,8 @@ namespace com.cyvilix.reliable
             _recaller = EventManager.shared().recallTimer(_recaller);
         }
         /*
-        * Semantics: Only Sender timer thread locks window.
-        * MPQueue has to be locked because Receiver thread adds to it.
+        * Semantics: the Sender timer thread flushes under the window lock.
+        * MPQueue has to be locked (the window) because Receiver thread adds to it.
         */
         public void sendNagleMPQueue()
         {
@@ -77,11 +77,11 @@ namespace com.cyvilix.reliable
             if (_queue == null) return;
             if (_queue.size() == 0) return;
             if (EndPoint.debug) Log.Message("sendNagleMPQueue");
-            // The sequence number is taken before the lock on _window, even though getNextSeqNo
-            // expects the caller to synchronize.
-            CyviLixPacket nagle = new CyviLixPacket(_sender._id, _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address, _endPoint._port);
             lock (_origSender._window)
             {				// we are in mulitple threads!
+                // The sequence number is taken under the lock on _window, as getNextSeqNo expects
+                // the caller to synchronize.
+                CyviLixPacket nagle = new CyviLixPacket(_sender._id, _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address, _endPoint._port);
                 nagle.prepareNagleRetran(_queue, _nagleLength);	// this creates new packets and adds to cache!
                 if (EndPoint.debug) Log.Message("preparenagletran");
                 if (_queue.size() > 0)
@@ -128,9 +128,9 @@ namespace com.cyvilix.reliable
 
         public void sendPacket(byte[] buff, uint length)
         {
-            CyviLixPacket packet = new CyviLixPacket(_sender._id, _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address, _endPoint._port, buff, 0, (ushort)length, false);
             lock (_origSender._window)
             {				// we are in mulitple threads!
+                CyviLixPacket packet = new CyviLixPacket(_sender._id, _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address, _endPoint._port, buff, 0, (ushort)length, false);
                 try
                 {
                     // need to wait until a slot in cache is available
@@ -180,10 +180,13 @@ namespace com.cyvilix.reliable
                     sendNagleMPQueue();
                 }
                 if (EndPoint.debug) Log.Message("Adding to nagle " + _sender._seqNo);
-                _nagleLength += length;
-                _naglePackets++;
-                DatagramPacket p = new DatagramPacket(buff, length);
-                _queue.add(p);
+                lock (_origSender._window)
+                {				// the timer thread flushes and resets these under the same lock
+                    _nagleLength += length;
+                    _naglePackets++;
+                    DatagramPacket p = new DatagramPacket(buff, length);
+                    _queue.add(p);
+                }
                 scheduleNagle(_sender, _sender.getRto());
                 if (EndPoint.debug) Log.Message("Scheduling nagle " + _sender._srtt);
             }
