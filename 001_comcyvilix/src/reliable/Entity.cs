@@ -58,7 +58,8 @@ namespace com.cyvilix.reliable
 		
 		/// <summary>
 		/// Stores a packet in the slot that matches its sequence number. Returns false when the
-		/// number lies at or beyond _trailingSeqNo + _maxCacheSize.
+		/// number lies at or beyond _trailingSeqNo + _maxCacheSize. A number below _trailingSeqNo
+		/// has been slid past: it is not stored, and true is returned.
 		/// </summary>
 		public bool updateCache(CyviLixPacket mPack)
 		{
@@ -71,14 +72,16 @@ namespace com.cyvilix.reliable
 					_touched = true;
 				}
 				if (seqNo >= _trailingSeqNo + _maxCacheSize) return false;
+				// Its slot now belongs to a newer number.
+				if (seqNo < _trailingSeqNo) return true;
+				
+				// Example: with 128 slots, trailing 10 and _startPos 5, sequence 12 maps to slot 7.
+				uint pos = getPos(seqNo - _trailingSeqNo + _startPos);
+				if (pos < 0 || pos >= _maxCacheSize) {
+					throw new CyviLixRMException("Array out of bounds. CyviLixError: EN1001");
+				}
+				_cache[getPos(seqNo - _trailingSeqNo + _startPos)] = mPack;
 			}
-			
-			// Example: with 128 slots, trailing 10 and _startPos 5, sequence 12 maps to slot 7.
-			uint pos = getPos(seqNo - _trailingSeqNo + _startPos);
-			if (pos < 0 || pos >= _maxCacheSize) {
-				throw new CyviLixRMException("Array out of bounds. CyviLixError: EN1001");
-			}
-			_cache[getPos(seqNo - _trailingSeqNo + _startPos)] = mPack;
 			return true;
 		}
 		
@@ -126,7 +129,8 @@ namespace com.cyvilix.reliable
 			lock(_window) {
 				while (_trailingSeqNo < maxSeqNo) 
 				{
-					_cache[_startPos]._finalData = null;
+					if (_cache[_startPos] != null)
+						_cache[_startPos]._finalData = null;
 					_cache[_startPos] = null;
 					_cache[_startPos] = null;
 					_trailingSeqNo++;
@@ -144,7 +148,7 @@ namespace com.cyvilix.reliable
 			lock(_window) {
 				while (_trailingSeqNo > newTrailingSeqNo) 
 				{
-					uint pos = getPos(_startPos - 1);
+					uint pos = getPos(_startPos + _maxCacheSize - 1);
 					_cache[pos] = null;
 					_trailingSeqNo--;
 					_startPos = pos;

@@ -207,7 +207,10 @@ namespace com.cyvilix.reliable
 						break;
 					}
 				}
-				// Several events can share one time, so each one is checked for identity.
+				// Several events can share one time and the search may land on any of them, so the
+				// scan starts at the first and checks each one for identity.
+				while (lo > 0 && ((Event) queue[lo - 1])._time == time)
+					lo--;
 				while (lo < hix)
 				{
 					rock = (Event) queue[lo];
@@ -256,6 +259,9 @@ namespace com.cyvilix.reliable
 						break;
 					}
 				}
+				// As in peek, the scan starts at the first event of this time.
+				while (lo > 0 && ((Event) queue[lo - 1])._time == time)
+					lo--;
 				while (lo < hix)
 				{
 					Event test = (Event) queue[lo];

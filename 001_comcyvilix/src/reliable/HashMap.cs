@@ -33,6 +33,7 @@ namespace com.cyvilix.reliable
 
 		public HashMap(System.Object def)
 		{
+			_default_v = def;
 			increase();
 		}
 
@@ -94,7 +95,7 @@ namespace com.cyvilix.reliable
 			uint r = (_e[i].k == 0) ? (uint)0 : (uint)1;
 			_e[i].k = key;
 			_e[i].v = val;
-			_n += r;
+			_n += 1 - r;
 			return !(r == 0);
 		}
 
@@ -102,10 +103,19 @@ namespace com.cyvilix.reliable
 		{
 			uint i = bucket(key);
 			if (_e[i].k != 0)
+			{
 				_e[i].k = 0;
+				_n--;
+			}
 			if (_e[i].v != null)
 				_e[i].v = 0;
-			_n--;
+			// The keys left are placed again, so none whose probe path ran through the freed slot
+			// is cut off by it.
+			Element[] oe = _e;
+			_e = new Element[_size];
+			for (i = 0; i < _size; i++)
+				if (oe[i].k != 0)
+					_e[bucket(oe[i].k)] = oe[i];
 		}
 
 		/// <summary>

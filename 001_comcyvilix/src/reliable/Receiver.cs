@@ -161,12 +161,14 @@ namespace com.cyvilix.reliable
 
                 // The offset is the distance beyond the next expected number. For example, with
                 // _seqNo 10, seqNo 14 gives offset 2, so bit 2 is set. An offset of 32 or more
-                // wraps the shift count in C#, so it marks a lower bit.
+                // lies past the bitmap and marks nothing (C# would wrap the shift count onto a
+                // lower bit).
                 offset = (int)((int)seqNo - _seqNo - 2);
 
                 //specify position in the bit vector
                 mask = (uint)(1 << offset);
-                _bitMap |= mask;
+                if (offset < 32)
+                    _bitMap |= mask;
 
                 return Receiver.NEED_NACK;
 
@@ -188,16 +190,17 @@ namespace com.cyvilix.reliable
         public bool exists(uint seqNo)
         {
             int offset;
-            int mask;
+            uint mask;
 
             if (seqNo <= _seqNo)
                 return true;
 
-            // Same offset as in updateSeqNo: bit k is tested for seqNo _seqNo+2+k.
+            // Same offset as in updateSeqNo: bit k is tested for seqNo _seqNo+2+k, and a number
+            // past bit 31 is not in the bitmap.
             offset = (int)((int)seqNo - _seqNo) - 2;
-            mask = 1 << offset;
+            mask = (uint)(1 << offset);
 
-            return ((_bitMap & mask) == mask);
+            return offset < 32 && ((_bitMap & mask) == mask);
         }
 
     }

@@ -65,13 +65,17 @@ namespace com.cyvilix.reliable
         // caller can drop or retry them.
         if (packetSeqNo >= _trailingSeqNo + _maxCacheSize)
           return false;
+        // Packets below trailing have been slid past and their slot belongs to a newer packet, so
+        // they are not stored; the caller still takes them as it did.
+        if (packetSeqNo < _trailingSeqNo)
+          return true;
+        // The slot offset is relative to the trailing sequence number, then shifted by the start
+        // position and wrapped, so the cache works as a ring of _maxCacheSize packets.
+        uint cachePos = getPos (packetSeqNo - _trailingSeqNo + _startPos);
+        if ((cachePos < 0) || (cachePos >= _maxCacheSize))
+          throw new CyviLixRMException ("Array out of bounds. CyviLixError: EN1001");
+        _cache [getPos (packetSeqNo - _trailingSeqNo + _startPos)] = mPack;
       }
-      // The slot offset is relative to the trailing sequence number, then shifted by the start
-      // position and wrapped, so the cache works as a ring of _maxCacheSize packets.
-      uint cachePos = getPos (packetSeqNo - _trailingSeqNo + _startPos);
-      if ((cachePos < 0) || (cachePos >= _maxCacheSize))
-        throw new CyviLixRMException ("Array out of bounds. CyviLixError: EN1001");
-      _cache [getPos (packetSeqNo - _trailingSeqNo + _startPos)] = mPack;
       return true;
     }
 
@@ -117,7 +121,8 @@ namespace com.cyvilix.reliable
       {
         while (_trailingSeqNo < maxSeqNo)
         {
-          _cache [_startPos]._finalData = null;
+          if (_cache [_startPos] != null)
+            _cache [_startPos]._finalData = null;
           _cache [_startPos] = null;
           _cache [_startPos] = null;
           _trailingSeqNo ++;
@@ -137,9 +142,8 @@ namespace com.cyvilix.reliable
       {
         while (_trailingSeqNo > newTrailingSeqNo)
         {
-          // _startPos - 1 is unsigned, so at slot 0 it wraps to uint.MaxValue before getPos folds
-          // it.
-          endPos = getPos (_startPos - 1);
+          // _maxCacheSize is added so that at slot 0 the unsigned index does not wrap below zero.
+          endPos = getPos (_startPos + _maxCacheSize - 1);
           _cache [endPos] = null;
           _trailingSeqNo--;
           _startPos = endPos;

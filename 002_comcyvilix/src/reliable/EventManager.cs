@@ -195,8 +195,10 @@ namespace com.cyvilix.reliable
             break;
           }
         }
-        // Several events can share a time, so entries with equal times are scanned for the same
-        // instance.
+        // Several events can share a time and the search may land on any of them, so entries
+        // with equal times are scanned for the same instance from the first one.
+        while ((i > 0) && (((Event)queue [i - 1])._time == TT))
+          i--;
         while (i < l)
         {
           e = (Event)queue [i];
@@ -246,6 +248,9 @@ namespace com.cyvilix.reliable
             break;
           }
         }
+        // As in peek, the scan starts at the first event of this time.
+        while ((i > 0) && (((Event)queue [i - 1])._time == eTime))
+          i--;
         while (i < l)
         {
           Event e = (Event) queue [i];

@@ -120,6 +120,13 @@ namespace com.cyvilix.reliable
       }
       if (_e [i].v != null)
         _e [i].v = 0;
+      // The keys left are re-probed, so none whose probe path ran through the freed slot is cut
+      // off by it.
+      Element [] m = _e;
+      _e = new Element [_size];
+      for (int j = 0; j < _size; j++)
+        if (m [j].k != 0)
+          _e [bucket (m [j].k)] = m [j];
     }
 
     public object find_force (uint key)

@@ -177,10 +177,11 @@ namespace com.cyvilix.reliable
 						return PACK_ALREADY_EXISTS;
 					// An offset of seqNo - _seqNo - 2 uses bit 0 for _seqNo+2, as exists() reads it.
 					int difference = (int)(seqNo - _seqNo) - 2;
-					// Shifts in C# use only the low 5 bits, so a gap of 34 or more wraps onto a
-					// low bit; a seqno below _seqNo gives a negative difference and the same wrap.
+					// Shifts in C# use only the low 5 bits, so a gap of 34 or more, past the
+					// bitmap, is not marked rather than wrapped onto a low bit.
 					uint _seqMask = (uint)(1 << difference);
-					_bitMap |= _seqMask;
+					if(difference < 32)
+						_bitMap |= _seqMask;
 					return NEED_NACK;
 				}
 			}
@@ -207,9 +208,9 @@ namespace com.cyvilix.reliable
 				return true;
 			int difference = (int)(seqNo - _seqNo) - 2;
 			// With the offset seqNo - _seqNo - 2, seqNo _seqNo+3 tests bit 1; the shift uses only
-			// the low 5 bits, so a gap of 34 or more wraps onto a low bit.
-			int _seqMask = 1 << difference;
-			return ((_seqMask & _bitMap) == _seqMask);
+			// the low 5 bits, so a gap of 34 or more, past the bitmap, is not read from a low bit.
+			uint _seqMask = (uint)(1 << difference);
+			return difference < 32 && ((_seqMask & _bitMap) == _seqMask);
 		}
 	}
 } 
