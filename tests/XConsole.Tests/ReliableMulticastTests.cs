@@ -113,5 +113,112 @@ namespace com.cyvilix.tests {
 			listen.close();
 			ep._sockOut.close();
 		}
+
+		/// <summary>
+		/// A member's endpoint in session 5 of its ack master, as the master's announcement
+		/// leaves it.
+		/// </summary>
+		static EndPoint Member(out ushort master) {
+			EndPoint ep = new EndPoint(IPAddress.Parse("224.0.0.10"), 9929, new MPQueue(), 1);
+			master = (ushort)(ep._sender._id + 1);
+			ep._sender._ackMasterID = master;
+			ep._sender._sessionID = 5;
+			ep._sender._maxKnownTime = 5000;
+			ep._sender._state = Sender.DONE;
+			ep.lookupReceiver(master);
+			return ep;
+		}
+
+		/// <summary>
+		/// A packet as the endpoint's receive loop hands it on, in a buffer of MTU bytes.
+		/// </summary>
+		static DatagramPacket Received(DatagramPacket sent) {
+			byte[] b = new byte[EndPoint.MTU];
+			Array.Copy(sent._data, b, sent._length);
+			DatagramPacket p = new DatagramPacket(b, sent._length);
+			p._address = IPAddress.Loopback;
+			p._port = 9929;
+			return p;
+		}
+
+		/// <summary>
+		/// Each message of a nagle bundle reaches the endpoint's queue whole and in order.
+		/// </summary>
+		[Fact]
+		public void NagleBundleDeliversEachMessage() {
+			ushort master;
+			EndPoint ep = Member(out master);
+			byte[][] messages = { new byte[] { 1 }, new byte[] { 2, 2 }, new byte[] { 3, 3, 3 } };
+			MPQueue bundle = new MPQueue();
+			foreach (byte[] m in messages)
+				bundle.add(new DatagramPacket(m, (uint)m.Length));
+			CyviLixPacket nagle = new CyviLixPacket(master, 1, 5, ep._address, 9929);
+			nagle.prepareNagleRetran(bundle, 6);
+			ep.handlePacket(Received(nagle.createRetran()));
+			ep.lookupReceiver(master)._retranTimer.recall();
+			Assert.Equal(messages.Length, ep._queue.size());
+			foreach (byte[] m in messages)
+				Assert.Equal(m, ((DatagramPacket)ep._queue.remove())._data);
+		}
+
+		/// <summary>
+		/// An older announcement of the ack master, arriving out of order, leaves the member in
+		/// the current session: its data still arrives.
+		/// </summary>
+		[Fact]
+		public void StaleAnnouncementOfTheMasterKeepsTheSession() {
+			ushort master;
+			EndPoint ep = Member(out master);
+			CyviLixPacket stale = new CyviLixPacket(master, 0, 4, ep._address, 9929);
+			stale._tSval = 4000;
+			ep.handlePacket(Received(stale.createSessionAnnouncement(12494, 3, null)));
+			CyviLixPacket data = new CyviLixPacket(master, 1, 5, ep._address, 9929, new byte[] { 7 }, 0, 1, false);
+			data.prepareRetran();
+			ep.handlePacket(Received(data.createRetran()));
+			ep.lookupReceiver(master)._retranTimer.recall();
+			Assert.Equal(1, ep._queue.size());
+		}
+
+		/// <summary>
+		/// A bind to a master whose session has a pre-registered member list keeps the session
+		/// open for that session's longer time (90 s), not the open session's 12 s.
+		/// </summary>
+		[Fact]
+		public void BindKeepsAPreRegisteredSessionOpen() {
+			EndPoint ep = new EndPoint(IPAddress.Parse("224.0.0.10"), 9929, new MPQueue(), 1);
+			ep.setAckMaster();
+			ep._cyvilixEventManager = new CyviLixEvent(ep, ep._sender);
+			ep._sessionTimer = new SessionTimer(ep._sender, ep);
+			ep.addPreRegisteredListeners(new string[] { CyvilixConstants.HostName });
+			ep._sender._state = Sender.SESSION_OPEN;
+			uint now = new CyviLixPacket(0, 0, 0, null, 0)._tSval;	// a new packet carries the clock's time
+			Assert.True(ep._cyvilixEventManager.handleEvent(Sender.GOT_BIND));
+			long left = ((Event)ep._sessionTimer._recaller)._time - now;
+			ep._sessionTimer.recall();
+			Assert.True(left >= 90000, "session closes in " + left + " ms");
+		}
+
+		/// <summary>
+		/// Two unicast endpoints started in one process each receive: the second one's master
+		/// acks a member-dead notice and the member forgets it.
+		/// </summary>
+		[Fact]
+		public void SecondUnicastEndPointReceives() {
+			IPAddress group = IPAddress.Parse("224.0.0.10");
+			EndPoint a = new EndPoint(group, 9929, new MPQueue(), 1);
+			EndPoint b = new EndPoint(group, 9929, new MPQueue(), 1);
+			UnicastEndPoint ua = new UnicastEndPoint(12494, a._sender, a);
+			UnicastEndPoint ub = new UnicastEndPoint(12494, b._sender, b);
+			ua.start();
+			ub.start();
+			ushort master = (ushort)(b._sender._id + 1);
+			b._sender._ackMasterID = master;
+			ua.send(new CyviLixPacket(master, 0, b._sender._sessionID, IPAddress.Loopback, ub._port).createMemberDeadAck());
+			for (int i = 0; i < 50 && b._sender._ackMasterID != 0; i++)
+				Thread.Sleep(100);
+			ua.stop();
+			ub.stop();
+			Assert.Equal(0, b._sender._ackMasterID);
+		}
 	}
 }

@@ -143,10 +143,10 @@ namespace com.cyvilix.reliable
 							if (_endPoint._preRegisteredList==null)
 								_endPoint._sessionTimer.advanceTimer(12000);
 							else
-								_endPoint._sessionTimer.advanceTimer(12000);
+								_endPoint._sessionTimer.advanceTimer(90000);
 							// Each bind received while the session is open pushes the session
-							// timer 12000 further out, so the session stays open while members
-							// keep joining.
+							// timer 12000 (90000 with a pre-registered member list) further out,
+							// so the session stays open while members keep joining.
 							return true;
 						}
 					}

@@ -568,9 +568,7 @@ namespace com.cyvilix.reliable
 								" mPack time : " + mPack._tSval +
 								" last known time for SA " + _sender._maxKnownTime
 								);
-					// Just set the session id and return
-					_sender._sessionID = mPack._sessionID;
-					_sender._maxKnownTime = mPack._tSval;
+					// Keep the current session id and time, and return
 					return true;
 				}
 				_sender._maxKnownTime = mPack._tSval;
@@ -855,14 +853,14 @@ namespace com.cyvilix.reliable
 							}
 							ushort size = CyviLixPacket.extractUshort(p._finalData,2 * j + p._offset);
 							byte[] b = new byte[size];
-							if ((long)i + 2L * size > p._finalData.Length) {
+							if ((long)i + size > p._finalData.Length) {
 								//Faulty packet
                                 if (debug5) Log.Message("Ignorein this pack");
 								return; //dont crash/throw exceptions - Just ignore this packet
 							}
+							Array.Copy(p._finalData,i,b,0,size);
 							//Start on next packet
 							i += size; 
-							Array.Copy(p._finalData,i,b,0,size);
 							DatagramPacket naggledP = new DatagramPacket(b,size);
 							_queue.add (naggledP);
 						}

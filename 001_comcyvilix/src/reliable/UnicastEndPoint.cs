@@ -18,7 +18,7 @@ namespace com.cyvilix.reliable
 		public bool _finished = false;
 		public Sender _sender;
 		
-		public static bool _started = false;
+		public bool _started = false;
 		
 		public System.Object _finishComplete = new System.Object();
 		
