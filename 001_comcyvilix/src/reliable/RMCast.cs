@@ -81,9 +81,11 @@ namespace com.cyvilix.reliable
 			catch ( System.Exception ex )
 			{
 				com.cyvilix.common.Log.Message(ex.Message);
+				throw;
 			}
 			// start is called under the lock so the init signal cannot be pulsed before Wait
-			// begins. Wait returns after 5 s even without a signal.
+			// begins. Wait returns after 5 s even without a signal; the state then tells how
+			// initialisation went.
 			lock ( _endPoint._receiverInitComplete )
 			{
 				_endPoint.start();
@@ -95,13 +97,13 @@ namespace com.cyvilix.reliable
 				}
 				catch (System.Exception)
 				{
-					if (_endPoint._exceptionState == EndPoint.EXCEPTION_UNINITIALIZED )
-						throw new System.Exception("Can't initialize multicast");
-					else if ( _endPoint._exceptionState == EndPoint.EXCEPTION_NORMAL )
-						return;
-					else if ( _endPoint._exceptionState == EndPoint.EXCEPTION_NO_ROUTE )
-						throw new System.Exception("No Route to host");
 				}
+				if (_endPoint._exceptionState == EndPoint.EXCEPTION_UNINITIALIZED )
+					throw new System.Exception("Can't initialize multicast");
+				else if ( _endPoint._exceptionState == EndPoint.EXCEPTION_NORMAL )
+					return;
+				else if ( _endPoint._exceptionState == EndPoint.EXCEPTION_NO_ROUTE )
+					throw new System.Exception("No Route to host");
 			}
 		}
 
@@ -224,9 +226,11 @@ namespace com.cyvilix.reliable
 		public void waitUntilSent()
 		{
 			Receiver reciever = _endPoint.lookupReceiver(_endPoint._sender._id);
-			if ( reciever._drStableSeqNo == reciever._seqNo ) return;
 			lock ( _endPoint._bufferDepleted )
 			{
+				// Checked under the lock that recall pulses under, so its pulse cannot come
+				// between the check and the Wait.
+				if ( reciever._drStableSeqNo == reciever._seqNo ) return;
 				System.Threading.Monitor.Wait(_endPoint._bufferDepleted);
 				if ( _endPoint._exceptionState == EndPoint.EXCEPTION_FATAL )
 					throw _endPoint._fatalException;
