@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -15,6 +16,7 @@ using com.cyvilix.admin.common;
 using com.cyvilix.admin.commongui;
 using com.cyvilix.admin.gui;
 using com.cyvilix.common;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace com.cyvilix.tests
@@ -122,8 +124,32 @@ namespace com.cyvilix.tests
 
 		private static XmlConfigStatus ConfigFile()
 		{
-			using (TextReader reader = new StreamReader(Path.Combine(AdminServer.Home, "config", "quabeRelConfig.xml")))
+			return ConfigFile(AdminServer.Home);
+		}
+
+		private static XmlConfigStatus ConfigFile(string home)
+		{
+			using (TextReader reader = new StreamReader(Path.Combine(home, "config", "quabeRelConfig.xml")))
 				return (XmlConfigStatus)new XmlSerializer(typeof(XmlConfigStatus)).Deserialize(reader);
+		}
+
+		/// <summary>
+		/// Threads named as the ping handler's worker, "cyviLix Ping Handler" (Linux keeps 15 characters).
+		/// </summary>
+		private static int PingWorkers()
+		{
+			int count = 0;
+			foreach (string thread in Directory.GetDirectories("/proc/self/task"))
+				try
+				{
+					if (File.ReadAllText(Path.Combine(thread, "comm")).Trim() == "cyviLix Ping Ha")
+						count++;
+				}
+				catch (IOException)
+				{
+					// the thread ended meanwhile
+				}
+			return count;
 		}
 
 		/// <summary>
@@ -239,6 +265,46 @@ namespace com.cyvilix.tests
 		}
 
 		/// <summary>
+		/// A config file cut short, as by an interrupted rewrite, gives way to the defaults when the
+		/// config is first read. That is once a process, so a strong-named program of its own reads
+		/// it, as the admin does after setting its home folder.
+		/// </summary>
+		[Fact]
+		public void ATruncatedConfigFileGivesWayToTheDefaults()
+		{
+			string home = Directory.CreateDirectory(Path.Combine(AdminServer.Home, "truncated", "config")).Parent.FullName;
+			XmlConfigStatus config = new XmlConfigStatus();
+			config.transportParams.hostListeningPort = 65009;
+			StringWriter text = new StringWriter();
+			new XmlSerializer(typeof(XmlConfigStatus)).Serialize(text, config);
+			File.WriteAllText(Path.Combine(home, "config", "quabeRelConfig.xml"), text.ToString().Substring(0, text.ToString().Length / 2));
+
+			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config-" + Path.GetRandomFileName() + ".exe");
+			CompilerParameters options = new CompilerParameters(new[] { typeof(AdminManager).Assembly.Location }, exe);
+			options.GenerateExecutable = true;
+			options.CompilerOptions = "/keyfile:" + Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../cyvilix.snk"));
+			Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(options, "class C { static void Main(string[] a) {"
+				+ " com.cyvilix.common.CyvilixConstants.CyvilixHome = a[0]; System.Console.Write(typeof(com.cyvilix.admin.common.AdminManager).Assembly"
+				+ ".GetType(\"com.cyvilix.admin.common.XmlAdminConfig\").GetProperty(\"HostListeningPort\").GetValue(null, null)); } }").Errors);
+			try
+			{
+				ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + home + "\"");
+				start.UseShellExecute = false;
+				start.RedirectStandardOutput = true;
+				using (Process admin = Process.Start(start))
+				{
+					Assert.Equal("65001", admin.StandardOutput.ReadToEnd());
+					admin.WaitForExit();
+				}
+				Assert.Equal(65001, ConfigFile(home).transportParams.hostListeningPort);
+			}
+			finally
+			{
+				File.Delete(exe);
+			}
+		}
+
+		/// <summary>
 		/// The console opens with its menus, toolbar and the All, Active and Offline agent lists.
 		/// </summary>
 		[Fact]
@@ -332,6 +398,80 @@ namespace com.cyvilix.tests
 				report.XmlPath = task.XmlFileName;
 				Assert.Contains("ID=\"tree-task\"", report.RichText);
 			}
+		}
+
+		/// <summary>
+		/// Clear All Subnets empties the ping list and leaves the task reports.
+		/// </summary>
+		[Fact]
+		public void ClearAllSubnetsEmptiesThePingListAndLeavesTheTaskReports()
+		{
+			QuabeRel form = Console();
+			typeof(AdminManager).Assembly.GetType("com.cyvilix.admin.common.XmlAdminConfig").GetMethod("AddIPAndMask").Invoke(null, new object[] { "10.1.2.0", "24" });
+			TaskRecord task = CompletedTask("kept-report");
+			Assert.NotNull(ConfigFile().IPAndMasks);
+
+			Assert.Equal(new[] { "Clear Subnets Status" }, Answering(DialogResult.OK, Menu(form, "Server-Admin", "Clear All Subnets").PerformClick));
+			Assert.Null(ConfigFile().IPAndMasks);
+			Assert.Same(task, TaskManager.getTaskDataByID("kept-report"));
+			Assert.True(File.Exists(task.XmlFileName));
+		}
+
+		/// <summary>
+		/// Remote Copy of a file named relative to the current folder copies that file to the active agents.
+		/// </summary>
+		[Fact]
+		public void RemoteCopyOfARelativeFileNameArrivesAtTheAgent()
+		{
+			QuabeRel form = Console();
+			RemoteEndPointHandler hosts = RemoteEndPointHandler.GetInstance();
+			string host = CyvilixConstants.HostName;
+			string cwd = Environment.CurrentDirectory;
+			using (AgentProcess agent = new AgentProcess())
+			{
+				string source = Directory.CreateDirectory(Path.Combine(AdminServer.Home, "relative")).FullName;
+				string target = Directory.CreateDirectory(Path.Combine(agent.Home, "relative")).FullName;
+				File.WriteAllText(Path.Combine(source, "relative.txt"), "copied by its relative name");
+				hosts.AddRemoteClient(host, true);
+				try
+				{
+					AdminServerTests.Until(() => hosts.isActive(host));
+					Menu(form, "Agent-Actions", "Remote Copy").PerformClick();
+					All<TextBox>(form).Single(t => t.Name == "secondTextBoxOnGroupBox").Text = target;
+					All<TextBox>(form).Single(t => t.Name == "thirdTextBoxOnGroupBox").Text = "relative.txt";
+					All<RadioButton>(form).Single(r => r.Name == "firstRadioButtonOnSelectionGroupBox").Checked = true;
+					Environment.CurrentDirectory = source;
+					try
+					{
+						All<Button>(form).Single(b => b.Name == "submitButtonOnGroupBox").PerformClick();
+					}
+					finally
+					{
+						Environment.CurrentDirectory = cwd;
+					}
+					string id = TaskManager.getTaskIDListByType("FileCopy").Cast<string>().Single(t => t.StartsWith("relative.txt_"));
+					Assert.Equal("Success", AdminServer.WaitForReport(id).getHostStatus(host));
+					Assert.Equal("copied by its relative name", File.ReadAllText(Path.Combine(target, "relative.txt")));
+				}
+				finally
+				{
+					hosts.RemoveRemoteClient(host);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Dispose at shutdown closes the ping handler's queue: its worker ends instead of looping on it.
+		/// </summary>
+		[Fact]
+		public void PingHandlerDisposeEndsItsWorker()
+		{
+			Console(); // the worker lists each address it takes once the console is there
+			PingHandler.GetInstance();
+			AdminServerTests.Until(() => PingWorkers() > 0);
+			int workers = PingWorkers();
+			PingHandler.GetInstance().Dispose();
+			AdminServerTests.Until(() => PingWorkers() < workers);
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace com.cyvilix.tests
 	{
 		static string Host { get { return CyvilixConstants.HostName; } }
 
-		static void Until(Func<bool> done)
+		internal static void Until(Func<bool> done)
 		{
 			for (int i = 0; i < 300 && !done(); i++)
 				Thread.Sleep(100);

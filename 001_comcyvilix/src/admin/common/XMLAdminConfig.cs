@@ -85,11 +85,11 @@ namespace com.cyvilix.admin.common
             {
                 try
                 {
-                    // Only FileNotFoundException falls back to defaults. A malformed file throws
-                    // out of the static constructor, which makes the whole type unusable.
+                    // A file that is gone or can't be read, such as one cut short by an
+                    // interrupted rewrite, falls back to defaults.
                     OpenXml();
                 }
-                catch (FileNotFoundException)
+                catch (Exception)
                 {
                     CreateStatusStream();
                 }

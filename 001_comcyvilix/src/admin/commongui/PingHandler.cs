@@ -76,8 +76,7 @@ namespace com.cyvilix.admin.commongui
 		/// </summary>
 		public void Dispose()
 		{
-			// Closing the queue releases the worker blocked in remove. The worker loop catches the
-			// exception that follows and keeps running.
+			// Closing the queue releases the worker blocked in remove, which then ends.
 			_ipAddressMPQueue.close();
 			_agent = null;
 			_ipAddressMPQueue = null;
@@ -87,11 +86,12 @@ namespace com.cyvilix.admin.commongui
 		/// This function is executed by the worker thread.
 		/// When it is able to remove an IP address,
 		/// it adds the address to the agent list;
-		/// when done, it will start waiting for another IP Address
+		/// when done, it will start waiting for another IP Address,
+		/// until Dispose closes the queue
 		/// </summary>
 		private void Run()
 		{
-			while (true)
+			while (_ipAddressMPQueue != null)
 			{
 				try
 				{
@@ -101,6 +101,8 @@ namespace com.cyvilix.admin.commongui
 					// is active and then puts the address in the UI
 					IPAddress ipaddress = null;
 					ipaddress=RemoveNextIPAddress();
+					if (ipaddress == null)
+						break;
 					while(!(QuabeRel.IsActive))Thread.Sleep(40);
 					QuabeRel.Instance.AllAgentListBoxAdd(ipaddress.ToString(),false);
 				}

@@ -373,12 +373,11 @@ namespace com.cyvilix.admin.commongui
 
 		private void OnClearSubnets( Object sender, EventArgs e)
 		{
-			// Setting Masks to null clears the configured subnets. The message below states that
-			// the local machine's own subnet is still kept.
-			com.cyvilix.admin.common.XmlAdminConfig.Masks = null;
 			try 
 			{
-				com.cyvilix.admin.common.TaskManager.clearCompletedList();	
+				// Setting Masks to null clears the configured subnets. The message below states
+				// that the local machine's own subnet is still kept.
+				com.cyvilix.admin.common.XmlAdminConfig.Masks = null;
 				MessageBox.Show("All Subnets, except the subnet on which this machine resides, are cleared",
 					"Clear Subnets Status",
 					MessageBoxButtons.OK,MessageBoxIcon.Information,MessageBoxDefaultButton.Button3); 
@@ -389,7 +388,7 @@ namespace com.cyvilix.admin.commongui
 				MessageBox.Show("Some/All subnets were not deleted",
 					"Clear Subnets Status",
 					MessageBoxButtons.OK,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button3); 
-				logText("Unable to delete all task reports: " + exc.Message); 
+				logText("Unable to delete all subnets: " + exc.Message); 
 			}
 			
 		}

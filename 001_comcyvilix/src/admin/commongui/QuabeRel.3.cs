@@ -18,9 +18,10 @@ namespace com.cyvilix.admin.commongui
     /// </summary>
     private void OnRemoteInstallExecute(object sender, System.EventArgs e)
     {
-      // Only the agent-based install paths need the running server. The WMI paths and the agent
-      // uninstall menu item pass through even when the server is stopped.
+      // Only the agent-based install and uninstall paths need the running server. The WMI paths
+      // pass through even when the server is stopped.
       if (sender.Equals(InstallSoftwareCyvilixMenuItem) ||
+        sender.Equals(UnInstallSoftwareCyvilixMenuItem) ||
         sender.Equals(softwareInstallByAgentButton))
       {
         if (!_serverRunning)

@@ -171,12 +171,13 @@ namespace com.cyvilix.admin.commongui
            // The task prefix is the file name plus the current tick count, for example
            // "C:\pkg\setup.exe" gives "setup.exe_<ticks>". The ticks keep repeated submissions of
            // the same file distinct.
-           string tmpFilePrefix = tmpLocalFilePath.Substring(tmpLocalFilePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)+1) + "_" + 
+           string tmpFilePrefix = System.IO.Path.GetFileName(tmpLocalFilePath) + "_" + 
             System.DateTime.Now.Ticks; 
-           // The full path is split at the last separator into file name and directory. For
-           // "C:\pkg\setup.exe" that gives "setup.exe" and "C:\pkg".
-           cyvilix.admin.common.TaskHandler.GetInstance().AddCopyFileTask(tmpFilePrefix,"FileCopy",tmpLocalFilePath.Substring(tmpLocalFilePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)+1), 
-            tmpLocalFilePath.Substring(0,tmpLocalFilePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)),tmpRemotePath,tmpProtocol,tmpList);
+           // The path, full or relative to the current folder, is split into file name and full
+           // directory (on Windows '/' separates as '\' does). For "C:\pkg\setup.exe" that gives
+           // "setup.exe" and "C:\pkg".
+           cyvilix.admin.common.TaskHandler.GetInstance().AddCopyFileTask(tmpFilePrefix,"FileCopy",System.IO.Path.GetFileName(tmpLocalFilePath), 
+            System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(tmpLocalFilePath)),tmpRemotePath,tmpProtocol,tmpList);
            clearInputGroupBox();
           }
          }

@@ -344,10 +344,11 @@ namespace com.cyvilix.admin.commongui {
 			if (_instance != null) {
 				_instance.LogTextBox.AppendText(Log.GetCurrentTimestamp() + "\t" + s + "\n") ;
 				try {
-					// Ctrl+End is sent so the log box scrolls to the newest line; failures from
-					// sending keys or focusing are ignored so logging itself never throws.
-					SendKeys.Send("^{END}");
-					_instance.LogTextBox.Focus() ;
+					// The caret goes to the end so the log box scrolls to the newest line, without
+					// taking the focus; failures from scrolling are ignored so logging itself never
+					// throws.
+					_instance.LogTextBox.SelectionStart = _instance.LogTextBox.TextLength;
+					_instance.LogTextBox.ScrollToCaret() ;
 				}catch(Exception) { }
 			}
 		}
@@ -475,9 +476,8 @@ namespace com.cyvilix.admin.commongui {
 						}
 					}
 					if ( ! anytask ){
-						// An empty type shows "No current tasks." here, while FillAllMyNodes uses
-						// "No scheduled tasks."; only the latter is skipped on selection.
-						treeNode.Nodes.Add("No current tasks.");
+						// The same placeholder as FillAllMyNodes', which is skipped on selection.
+						treeNode.Nodes.Add("No scheduled tasks.");
 					}
 					Cursor.Current = Cursors.Default;
 					taskReportTree.EndUpdate();

@@ -737,10 +737,10 @@ namespace com.cyvilix.admin.commongui
             this.QueryInstalledSoftwareItem.Index = 2;
             this.QueryInstalledSoftwareItem.Text = "Installed Software";
             this.QueryInstalledSoftwareItem.Click +=new System.EventHandler(this.OnInstalledSoftwareQueryExecute);
-            this.QueryInstalledHotFixesItem.Index=2;
+            this.QueryInstalledHotFixesItem.Index=3;
             this.QueryInstalledHotFixesItem.Text="Installed MS HotFixes";
             this.QueryInstalledHotFixesItem.Click += new System.EventHandler(this.OnInstalledHotFixesQueryExecute);
-            this.QueryProcessItem.Index = 3;
+            this.QueryProcessItem.Index = 4;
             this.QueryProcessItem.Text = "Processes";
             this.QueryProcessItem.Click +=new System.EventHandler(this.OnProcessQueryExecute);
             
