@@ -73,10 +73,14 @@ namespace com.cyvilix.admin.common
 		public static void updateTicks(RemoteEndPoint hostname)
 		{            			
 			// First contact creates the entry; Agent already stamps the current time, so the
-			// assignment below only matters for known hosts.
-			if(!hostMap.ContainsKey(hostname))
+			// assignment below only matters for known hosts. The timer's pingAll adds hosts too,
+			// so the check and the add hold the map's lock.
+			lock(hostMap)
 			{
-				hostMap.Add(hostname, new Agent(hostname));
+				if(!hostMap.ContainsKey(hostname))
+				{
+					hostMap.Add(hostname, new Agent(hostname));
+				}
 			}
 			Agent agent=(Agent)hostMap[hostname];
 			agent.activeTicks = System.DateTime.Now.Ticks;
@@ -128,13 +132,16 @@ namespace com.cyvilix.admin.common
 			while (e.MoveNext()) 
 			{				
 				RemoteEndPoint hostname=e.Current as RemoteEndPoint;				
-				if(!hostMap.ContainsKey(hostname))
+				lock(hostMap)
 				{
-					hostMap.Add(hostname, new Agent(hostname));
-					// On the timed path a newly seen host just got a fresh timestamp, so it gets a
-					// full timeout before its first registration.
-					if(checkTime)
-						continue;
+					if(!hostMap.ContainsKey(hostname))
+					{
+						hostMap.Add(hostname, new Agent(hostname));
+						// On the timed path a newly seen host just got a fresh timestamp, so it gets
+						// a full timeout before its first registration.
+						if(checkTime)
+							continue;
+					}
 				}				
 				Agent agent=(Agent)hostMap[hostname];
 								

@@ -62,6 +62,7 @@ namespace com.cyvilix.admin.common
 
 				Stream _getStream = null;
 				_getStream = _getRequest.GetResponse().GetResponseStream();
+				_getStream.Close();
 			}
 			catch (Exception) {}
 
@@ -87,16 +88,14 @@ namespace com.cyvilix.admin.common
 			int i;
 
 			// CreateNew throws if the target file already exists, and that exception is not caught
-			// here.
-			FileStream _file = new FileStream(file, FileMode.CreateNew);
-
-			// Copies one byte at a time until the end of the response stream.
-			while ((i = _httpWebStream.ReadByte()) != -1)
-				_file.WriteByte((byte)i);
-
-			httpWebStreamReader.Close();
-			_file.Flush();
-			_file.Close();
+			// here; the response and the file are closed all the same.
+			using (httpWebStreamReader)
+			using (FileStream _file = new FileStream(file, FileMode.CreateNew))
+			{
+				// Copies one byte at a time until the end of the response stream.
+				while ((i = _httpWebStream.ReadByte()) != -1)
+					_file.WriteByte((byte)i);
+			}
 			
 		}
 	}

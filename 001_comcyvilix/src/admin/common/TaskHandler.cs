@@ -17,6 +17,7 @@ namespace com.cyvilix.admin.common
         private static MPQueue _pgmTaskQueue;
         private static MPQueue _pingTaskQueue;
         private static MPQueue _chainTaskQueue;
+        private static readonly object singletonLock = new object();
 
         private TaskHandler()
         {
@@ -28,15 +29,17 @@ namespace com.cyvilix.admin.common
         }
 
         /// <summary>
-        /// The null check and the assignment are not locked, so two threads calling at the same
-        /// time can each build an instance. The static queues of the first instance would then be
-        /// replaced.
+        /// The null check and the assignment are locked, so two threads calling at the same time
+        /// share one instance and its queues.
         /// </summary>
         public static TaskHandler GetInstance()
         {
-            if(_agent == null)
-                _agent = new TaskHandler();
-            return _agent;
+            lock(singletonLock)
+            {
+                if(_agent == null)
+                    _agent = new TaskHandler();
+                return _agent;
+            }
         }
 
         public Task RemoveNextMcastTask()

@@ -24,8 +24,8 @@ namespace com.cyvilix.admin.common
 		{
 			//create the hashtables
 			_tasks = Hashtable.Synchronized(new Hashtable(100));
-			// Synchronized makes single calls thread-safe, but enumerating these tables is still
-			// not locked against concurrent adds.
+			// Synchronized makes single calls thread-safe; enumerating these tables is not, unless
+			// their SyncRoot is locked, as clearCompletedList does.
 			_taskType = Hashtable.Synchronized(new Hashtable(100));
 
 			//load previous taskdata
@@ -114,29 +114,33 @@ namespace com.cyvilix.admin.common
 		{
 			Hashtable completedList = new Hashtable();
 
-			//Add the completed tasks to the completed list
-
-			IEnumerator taskEnum = _tasks.Keys.GetEnumerator();
-
 			bool dataStructureFail = true;
 
 			string criticalError = string.Empty;
 
-			while (taskEnum.MoveNext())
+			//Add the completed tasks to the completed list; the table is locked while it is
+			//enumerated, so a task added from another thread meanwhile waits
+
+			lock (_tasks.SyncRoot)
 			{
-				string theKey = taskEnum.Current as string;
-				TaskRecord theTask = (TaskRecord) _tasks[theKey];
-				if (theTask.TaskStatus == "Completed" || theTask.TaskStatus == "Interrupted" )
+				IEnumerator taskEnum = _tasks.Keys.GetEnumerator();
+
+				while (taskEnum.MoveNext())
 				{
-					try
+					string theKey = taskEnum.Current as string;
+					TaskRecord theTask = (TaskRecord) _tasks[theKey];
+					if (theTask.TaskStatus == "Completed" || theTask.TaskStatus == "Interrupted" )
 					{
-					   completedList.Add(theTask.TaskID, theTask);
-					}
-					catch (Exception e)
-					{
-						dataStructureFail = false;
-						criticalError = e.ToString();
-						Log.Error("Cyvilix ErrorCode TS1001: TaskManager clearCompletedList. ",e);
+						try
+						{
+						   completedList.Add(theTask.TaskID, theTask);
+						}
+						catch (Exception e)
+						{
+							dataStructureFail = false;
+							criticalError = e.ToString();
+							Log.Error("Cyvilix ErrorCode TS1001: TaskManager clearCompletedList. ",e);
+						}
 					}
 				}
 			}
@@ -191,25 +195,29 @@ namespace com.cyvilix.admin.common
 			// completedList is reused to collect the task names whose ID sets are now empty.
 			completedList.Clear();
 
-			//Clear the complete _taskType list, if necessary
+			//Clear the complete _taskType list, if necessary; locked as above, since a task of a
+			//new type adds to it
 
-			IEnumerator taskTypeEnum = _taskType.Keys.GetEnumerator();
-
-			while (taskTypeEnum.MoveNext())
+			lock (_taskType.SyncRoot)
 			{
-			  try
-			  {
-				string theKey = taskTypeEnum.Current as string;
-				Hashtable  theData =  (Hashtable) _taskType[theKey];
-				if ( theData.Count == 0)
-					completedList.Add(theKey,theKey);
-			  }
-			  catch (Exception e)
-		      {
-				dataStructureFail = false;
-				criticalError = e.ToString();
-				Log.Error("CyviLix ErrorCode: TS1003. TaskManager clearCompletedList.",e);
-			  }
+				IEnumerator taskTypeEnum = _taskType.Keys.GetEnumerator();
+
+				while (taskTypeEnum.MoveNext())
+				{
+				  try
+				  {
+					string theKey = taskTypeEnum.Current as string;
+					Hashtable  theData =  (Hashtable) _taskType[theKey];
+					if ( theData.Count == 0)
+						completedList.Add(theKey,theKey);
+				  }
+				  catch (Exception e)
+			      {
+					dataStructureFail = false;
+					criticalError = e.ToString();
+					Log.Error("CyviLix ErrorCode: TS1003. TaskManager clearCompletedList.",e);
+				  }
+				}
 			}
 			
 
