@@ -1,6 +1,7 @@
 namespace com.cyvilix.tests {
 	using System;
 	using System.IO;
+	using System.Linq;
 	using IPAddress = System.Net.IPAddress;
 	using Dns = System.Net.Dns;
 	using System.Threading;
@@ -159,6 +160,25 @@ namespace com.cyvilix.tests {
 			Assert.Equal(messages.Length, ep._queue.size());
 			foreach (byte[] m in messages)
 				Assert.Equal(m, ((DatagramPacket)ep._queue.remove())._data);
+		}
+
+		/// <summary>
+		/// After a gap of more than 32 packets is filled, the bitmap that the acks carry marks
+		/// only what came past it: here 42, with 41 still missing.
+		/// </summary>
+		[Fact]
+		public void LongGapFilledLeavesNoStaleMarks() {
+			ushort master;
+			EndPoint ep = Member(out master);
+			foreach (int seqNo in Enumerable.Range(2, 39).Concat(new int[] { 1, 42 })) {
+				CyviLixPacket data = new CyviLixPacket(master, (uint)seqNo, 5, ep._address, 9929, new byte[] { 7 }, 0, 1, false);
+				data.prepareRetran();
+				ep.handlePacket(Received(data.createRetran()));
+			}
+			Receiver received = ep.lookupReceiver(master);
+			received._retranTimer.recall();
+			Assert.Equal(40u, received._seqNo);
+			Assert.Equal(1u, received._bitMap);
 		}
 
 		/// <summary>

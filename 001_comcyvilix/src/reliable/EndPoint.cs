@@ -308,14 +308,6 @@ namespace com.cyvilix.reliable
 			Receiver sender = lookupReceiver(_sender._id);
 			uint i = 0;
 			while (i < len) {
-				CyviLixPacket p = new CyviLixPacket(_sender._id, //from
-									sender.getNextSeqNo(), //seqno
-									 _sender._sessionID, //sessionid 
-									_address,_port, buff, 
-									offset + i, //offset
-									(i+MDL) < len ? MDL: (ushort)(len-i), //length
-									i + MDL < len ? true : false);
-
                 if (debug5) Log.Message("Data divided into length: " + ((i + MDL) < len ? MDL : (ushort)(len - i)));
 
 				//chk for windowFull
@@ -323,6 +315,14 @@ namespace com.cyvilix.reliable
 				* Receiver this prevents perpetual starvation to
 				* caused by a dead Receiver.*/
 				lock(sender._window) {
+					// The number is taken under the window lock, as the Nagle timer takes its own.
+					CyviLixPacket p = new CyviLixPacket(_sender._id, //from
+									sender.getNextSeqNo(), //seqno
+									 _sender._sessionID, //sessionid 
+									_address,_port, buff, 
+									offset + i, //offset
+									(i+MDL) < len ? MDL: (ushort)(len-i), //length
+									i + MDL < len ? true : false);
 					try {
 						p.prepareRetran();
 					} catch(CyviLixRMException e) {
@@ -917,7 +917,8 @@ namespace com.cyvilix.reliable
 					index++; 
 					p = receiver.getPack(index);                 
                 } //End looking at submits
-				receiver._bitMap = receiver._bitMap >> (int)(index-1 - receiver._seqNo);
+				// A move of 32 or more leaves no bit (C# would wrap the shift count).
+				receiver._bitMap = (index-1 - receiver._seqNo) < 32 ? receiver._bitMap >> (int)(index-1 - receiver._seqNo) : 0;
 				receiver._seqNo = index - 1;
 			} //End lock   
 		}
