@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using com.cyvilix.common;
 using com.cyvilix.p2pchain;
 using Xunit;
 
@@ -23,7 +24,7 @@ namespace com.cyvilix.tests
 		// One session of a member, as the agent's P2pChainListener runs it.
 		static System.Threading.Tasks.Task<byte[]> Member(P2PChainSocket socket)
 		{
-			// The listener thread starts listening, then waits for Accept: a Connect before that is refused.
+			// The member listens from its constructor on; its listener thread then waits for Accept.
 			while (!socket._listenerAcceptWaitingNow)
 				Thread.Sleep(10);
 			return System.Threading.Tasks.Task.Run(() =>
@@ -100,6 +101,55 @@ namespace com.cyvilix.tests
 			Assert.Equal(eb, offline);
 			head.Close();
 			Assert.Equal(new byte[10], ra.Result);
+		}
+
+		[Fact]
+		public void AMemberOnABusyPortThrowsToItsCaller()
+		{
+			TcpListener busy = new TcpListener(IPAddress.Any, 0);
+			busy.Start();
+			try
+			{
+				Assert.Throws<SocketException>(() => new P2PChainSocket(((IPEndPoint)busy.LocalEndpoint).Port, false));
+			}
+			finally
+			{
+				busy.Stop();
+			}
+		}
+
+		[Fact]
+		public void TheCacheKeepsOnlyWhatIsNotYetRemoved()
+		{
+			MPCache cache = new MPCache();
+			cache.Add("a");
+			cache.Add("b");
+			Assert.Equal("a", cache.Remove());
+			Assert.Equal(new object[] { "b" }, cache.Cache.ToArray());
+		}
+
+		[Fact]
+		public void CloseWakesEveryThreadWaitingToRemove()
+		{
+			MPCache cache = new MPCache();
+			Exception[] thrown = new Exception[2];
+			Thread[] waiters = new Thread[2];
+			for (int i = 0; i < 2; i++)
+			{
+				int n = i;
+				waiters[n] = new Thread(() => { try { cache.Remove(); } catch (Exception e) { thrown[n] = e; } });
+				waiters[n].IsBackground = true;
+				waiters[n].Start();
+			}
+			foreach (Thread waiter in waiters)
+				while ((waiter.ThreadState & ThreadState.WaitSleepJoin) == 0)
+					Thread.Sleep(10);
+			// Past the lock and into Wait.
+			Thread.Sleep(200);
+			cache.Close();
+			foreach (Thread waiter in waiters)
+				Assert.True(waiter.Join(10000));
+			Assert.All(thrown, e => Assert.IsType<CyvilixException>(e));
 		}
 
 		class OneByteReads : MemoryStream

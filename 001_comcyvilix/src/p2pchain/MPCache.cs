@@ -4,13 +4,11 @@ namespace com.cyvilix.p2pchain {
 	using System.Threading;
 	using com.cyvilix.common;
 	/// <summary>
-	/// Bounded blocking FIFO; removed items stay in the list and are skipped by the _consumed
-	/// index.
+	/// Bounded blocking FIFO; Remove takes the head off the list.
 	/// </summary>
 	public class MPCache {
 		private ArrayList _cache = new ArrayList();
 		private bool _finished = false;
-		private int _consumed = 0;
         public MPCache()
         {
         }
@@ -55,8 +53,8 @@ namespace com.cyvilix.p2pchain {
 			if(_cache == null || _cache.Count == 0 || 
 				Size() == 0); // queue is empty
 			else {
-				Object o = _cache[_consumed];
-				_consumed++;
+				Object o = _cache[0];
+				_cache.RemoveAt(0);
 				return o;
 			}
 			return null;
@@ -77,16 +75,14 @@ namespace com.cyvilix.p2pchain {
 
 		public int Size(){
 			lock(this){
-				// Pending count = items added minus items consumed; the list is never trimmed.
-				return _cache.Count - _consumed;
+				return _cache.Count;
 			}
 		}
 
 		public void Close() {
 			lock(this) {
 				_finished = true;
-				// Pulse wakes a single waiter; others stay blocked until another pulse arrives.
-				Monitor.Pulse(this);
+				Monitor.PulseAll(this); // every waiter wakes and throws
 			}
 		}
 	}

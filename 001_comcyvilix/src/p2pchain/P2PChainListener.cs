@@ -30,9 +30,9 @@ namespace com.cyvilix.p2pchain {
 		{
 			try{
 				Log.Message("initializing Tcp listener "+_socket.Address+" port "+_socket.Port );
-				// Created here but started on the listener thread in Run, so errors from Start
-				// surface there.
+				// Started here, so a port already in use throws to the caller.
 				_server = new TcpListener(_socket.EndPoint);
+				_server.Start();
 				Log.Message("Trying to create new P2PChainListener thread ");
 				Thread thread = new Thread(new ThreadStart(this.Run));
 				Log.Message("Created new P2PChainListener thread ");
@@ -59,7 +59,6 @@ namespace com.cyvilix.p2pchain {
 
 		private void Run()
 		{
-			_server.Start();
 			byte[] bytes = new Byte[CyvilixConstants.BufferLength];
 			while ( IsActive && !_closed) {                    
 				try{
