@@ -71,7 +71,7 @@ int ws_recv(uint32_t s, char *buf, int len, int flags) __asm__("recv");
 int ws_setsockopt(uint32_t s, int level, int optname, const void *optval, int optlen) __asm__("setsockopt");
 int ws_closesocket(uint32_t s) __asm__("closesocket");
 uint16_t ws_htons(uint16_t x) __asm__("htons");
-uint64_t ws_htonl(uint64_t x) __asm__("htonl");
+uint32_t ws_htonl(uint32_t x) __asm__("htonl");
 
 static __thread int lasterr;
 static struct sock *socks[SLOTS];
@@ -234,7 +234,9 @@ int ws_send(uint32_t s, const char *buf, int len, int flags) {
 			p->due.tv_nsec += (sizeof(struct hdr) + n) * 8000000L / p->rate;
 			p->due.tv_sec += p->due.tv_nsec / 1000000000L;
 			p->due.tv_nsec %= 1000000000L;
-			clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &p->due, NULL);
+			/* A signal (the runtime's GC stops threads by one) cuts the sleep short. */
+			while (clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &p->due, NULL) == EINTR)
+				;
 		}
 	}
 	return len;
@@ -293,7 +295,6 @@ uint16_t ws_htons(uint16_t x) {
 	return __builtin_bswap16(x);
 }
 
-/* u_long is 32 bits on Windows; PGMHelper declares it as 64, so the upper half is dropped. */
-uint64_t ws_htonl(uint64_t x) {
-	return __builtin_bswap32((uint32_t) x);
+uint32_t ws_htonl(uint32_t x) {
+	return __builtin_bswap32(x);
 }

@@ -85,7 +85,7 @@ namespace com.cyvilix.pgm {
 		public static extern int connect(uint s, ref sockaddr_in sockaddr, int namelen);
 
 		[DllImport("wsock32.dll", EntryPoint="htonl", CharSet=CharSet.Auto, SetLastError=true)]
-		public static extern ulong htonl(ulong hostlong);
+		public static extern uint htonl(uint hostlong);
 
 		[DllImport("wsock32.dll", EntryPoint="send", CharSet=CharSet.Auto, SetLastError=true)]
 		public static extern int send(uint s, byte[] buf, int len, int flags);
@@ -109,7 +109,7 @@ namespace com.cyvilix.pgm {
 		public static extern int setsockopt(uint s, int level, int optname, ref int optval, int optlen);
 
 		[DllImport("wsock32.dll", EntryPoint="setsockopt", CharSet=CharSet.Auto, SetLastError=true)]
-		public static extern int setsockopt(uint s, int level, int optname, ref byte[] optval, int optlen);
+		public static extern int setsockopt(uint s, int level, int optname, byte[] optval, int optlen);
 
 		[DllImport("wsock32.dll", EntryPoint="setsockopt",CharSet=CharSet.Ansi, SetLastError=true)]
 		public static extern int setsockopt(uint s, int level, int optname, ref RM_SEND_WINDOW optval, int optlen);

@@ -57,6 +57,9 @@ namespace com.cyvilix.pgm {
 					throw new Exception("Cyvilix ErrorCode PGMR1003: Unable to bind to PGM Socket");
 				}
 			} catch(Exception e) {
+				// No object is returned to close a socket already made.
+				if(_socket != 0 && _socket != UInt32.MaxValue)
+					PGMHelper.closesocket(_socket);
 				throw e;
 			}
 		}

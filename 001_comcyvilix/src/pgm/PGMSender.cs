@@ -45,8 +45,8 @@ namespace com.cyvilix.pgm {
 
 				PGMHelper.sockaddr_in sockAddIn1 = new PGMHelper.sockaddr_in();
 				sockAddIn1.sin_addr = new PGMHelper.in_addr();
-				// Eight bytes are allocated and copied in full below, but the marshalled in_addr
-				// takes only the first four.
+				// Eight bytes are allocated, but the marshalled in_addr takes only the first four,
+				// which the address below fills.
 				sockAddIn1.sin_addr.sin_addr = new byte[8];
 				sockAddIn1.sin_family = (short) AddressFamily.InterNetwork;
 				// Port 0 and the any-address make the sender bind to an unspecified local
@@ -54,11 +54,11 @@ namespace com.cyvilix.pgm {
 				sockAddIn1.sin_port = PGMHelper.htons(0);
 				Log.Message("htons 0: "+PGMHelper.htons(0));
 				Log.Message("htons 0: "+	IPAddress.HostToNetworkOrder(0));
-				Log.Message("Any: "+PGMHelper.htonl((ulong) IPAddress.Any.Address));
+				Log.Message("Any: "+PGMHelper.htonl((uint) IPAddress.Any.Address));
 
-				byte[] bs = BitConverter.GetBytes(PGMHelper.htonl((ulong) IPAddress.Any.Address));
+				byte[] bs = BitConverter.GetBytes(PGMHelper.htonl((uint) IPAddress.Any.Address));
 
-				Array.Copy(bs, sockAddIn1.sin_addr.sin_addr, 8);
+				Array.Copy(bs, sockAddIn1.sin_addr.sin_addr, 4);
 				int ret = PGMHelper.bind(_socket,ref sockAddIn1,16);
 				if(ret != 0){
 					int err = PGMHelper.WSAGetLastError();
@@ -101,6 +101,9 @@ namespace com.cyvilix.pgm {
 					throw new Exception("Cyvilix ErrorCode PGMS1004: Unable to Connect to remote PGM Group IP" );
 				}
 			} catch(Exception e) {
+				// No object is returned to close a socket already made.
+				if(_socket != 0 && _socket != UInt32.MaxValue)
+					PGMHelper.closesocket(_socket);
 				throw e;
 			}
 		}
