@@ -254,6 +254,8 @@ namespace com.cyvilix.admin.common{
 				// This implies that the connection is broken
 				// Put the remote host in the offline list
 				// Remove this host from active list
+				if(socket!=null)
+					socket.Close();
 				socket=null;
 				HandleTcpTaskException(hostname, task, ex);
 			}
