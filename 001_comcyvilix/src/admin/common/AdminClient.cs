@@ -117,9 +117,6 @@ namespace com.cyvilix.admin.common{
 			// running.
 			try
 			{
-				// Made before the runners start: TaskHandler.GetInstance is not locked, and two
-				// runners building it at once would each wait on queues of their own.
-				TaskHandler.GetInstance();
 				Thread tcpClient=new Thread(new ThreadStart(Run));	
 				// Background threads do not keep the process alive when the UI exits.
 				tcpClient.IsBackground=true;				
