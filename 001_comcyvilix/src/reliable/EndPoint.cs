@@ -918,7 +918,8 @@ namespace com.cyvilix.reliable
 					p = receiver.getPack(index);                 
                 } //End looking at submits
 				// A move of 32 or more leaves no bit (C# would wrap the shift count).
-				receiver._bitMap = (index-1 - receiver._seqNo) < 32 ? receiver._bitMap >> (int)(index-1 - receiver._seqNo) : 0;
+				uint moved = index-1 - receiver._seqNo;
+				receiver._bitMap = moved < 32 ? receiver._bitMap >> (int)moved : 0;
 				receiver._seqNo = index - 1;
 			} //End lock   
 		}
