@@ -25,24 +25,22 @@ namespace com.cyvilix.agent
             _threads = new Thread[2];
 
             // This refers to the port from where new tcp connection will be accepted
-            CyvilixConstants.HostListeningPort = 65000;
+            CyvilixConstants.HostListeningPort = CyvilixConstants.AgentTCPListenerPort;
 
             // Make sure to set host IP address default before setting hostname, the setHostname function needs host ip address.
             string name = System.Net.Dns.GetHostName();
 
             IPHostEntry entry = System.Net.Dns.GetHostByName(name);
-            IPAddress[] cool = entry.AddressList;
 
-            IPAddress ip = cool[0];
-            CyvilixConstants.HostIPAddress = ip.ToString();
+            CyvilixConstants.HostIPAddress = entry.AddressList[0].ToString();
 
             CyvilixConstants.HostName = entry.HostName.ToUpper();
             Log.Message("Agent Starting: Setting Hostname " + CyvilixConstants.HostName);
             // set the startup IP address
-            RemoteEndPoint ep = (RemoteEndPoint)CyvilixConstants.HostIPAddress;
+            RemoteEndPoint ep = CyvilixConstants.HostIPAddress;
 
             // set the startup hostname
-            RemoteEndPoint hEP = (RemoteEndPoint)CyvilixConstants.HostName; 
+            RemoteEndPoint hEP = CyvilixConstants.HostName; 
 
         }
 
