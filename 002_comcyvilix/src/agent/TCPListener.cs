@@ -93,19 +93,19 @@ namespace com.cyvilix.agent
 
             while (_server.isActive())
             {
-                Socket v = null;
+                Socket socket = null;
                 try
                 {
                     // blocking
                     Log.Message("Waiting for a connection");
 
-                    v = _server.AcceptSocket();
-                    if (v.Connected)
+                    socket = _server.AcceptSocket();
+                    if (socket.Connected)
                     {
                         Log.Message("Connected..");
 
-                        XMLStreamParser xmlStreamParser = new XMLStreamParser((Stream)new NetworkStream(v), null);
-                        xmlStreamParser.Start(v);
+                        XMLStreamParser xmlStreamParser = new XMLStreamParser(new NetworkStream(socket), null);
+                        xmlStreamParser.Start(socket);
                     }
                 }
                 catch (SocketException se)
