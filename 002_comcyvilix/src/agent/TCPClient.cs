@@ -8,7 +8,7 @@ namespace com.cyvilix.agent
 {
     public class TCPClient
     {
-        private static TCPClient _parent = null;
+        private static TCPClient _instance = null;
 
         private int _adminIPPort;
         private TcpClient _socket = null;
@@ -26,8 +26,8 @@ namespace com.cyvilix.agent
 
         public static TCPClient GetInstance()
         {
-            if (_parent == null) _parent = new TCPClient();
-            return _parent;
+            if (_instance == null) _instance = new TCPClient();
+            return _instance;
         }
 
         public Thread Initialize()
@@ -130,7 +130,7 @@ namespace com.cyvilix.agent
             try
             {
                 _open = false;
-                _parent = null;
+                _instance = null;
 
                 if (_socket != null)
                     _socket.Close();
