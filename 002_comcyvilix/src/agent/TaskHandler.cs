@@ -8,7 +8,7 @@ namespace com.cyvilix.agent
 {
     public class TaskHandler
     {
-        private static TaskHandler _agent = null;
+        private static TaskHandler _instance = null;
         private static Queue _taskQueue = null;
 
         private TaskHandler()
@@ -19,12 +19,12 @@ namespace com.cyvilix.agent
         {
             lock (typeof(TaskHandler))
             {
-                if (_agent == null)
+                if (_instance == null)
                 {
-                    _agent = new TaskHandler();
+                    _instance = new TaskHandler();
                 }
             }
-            return _agent;
+            return _instance;
         }
 
 
@@ -91,7 +91,6 @@ namespace com.cyvilix.agent
             newTask.TaskName = taskRecord.TaskName;
             newTask.SenderTaskStatus = status;
 
-            newTask.SenderTaskStatus = status;
             newTask.ExceptionMessage = message;
             newTask.ExceptionTrace = trace;
             AddTask(newTask);
@@ -104,9 +103,8 @@ namespace com.cyvilix.agent
             newTask.SenderIP = CyvilixConstants.HostIPAddress;
             newTask.SenderHostname = CyvilixConstants.HostName;
             newTask.TaskID = id;
-            newTask.TaskName = "TcpPing";
+            newTask.TaskName = CyvilixConstants.REGISTER_WITH_ADMIN;
             newTask.SenderTaskStatus = status;
-            newTask.SenderHostname = CyvilixConstants.HostName;
             newTask.AgentVersion = AutoUpdater.GetThisVersion();
 
             AddTask(newTask);
@@ -122,7 +120,7 @@ namespace com.cyvilix.agent
         public void addCopyFileReportTask(TaskRecord taskRecord, string status)
         {
             Log.Message("Adding task " + taskRecord.TaskID + " to copy file report task reporting");
-            if (taskRecord.SendMode.Equals("multicast"))
+            if (taskRecord.SendMode.Equals(CyvilixConstants.PROTOCOL_MCAST))
                 Log.Message("CPCHKP4 adding to queue mcast report " + taskRecord.TaskID);
 
             Task currentTask = new Task();
