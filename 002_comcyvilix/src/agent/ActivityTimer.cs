@@ -10,14 +10,14 @@ namespace com.cyvilix.agent
     {
         public static long activeTicks;
         private static System.Threading.Timer timer;
-        public static long nanoTimeout;
+        public static long timeoutTicks;
        
        static ActivityTimer()
        {
            activeTicks = System.DateTime.Now.Ticks ;
            timer = new System.Threading.Timer(activityCallback, null, 0L, 1000L * XmlAgentConfig.ActivityTimeout);
 
-           nanoTimeout = XmlAgentConfig.ActivityTimeout * 10000000L;
+           timeoutTicks = XmlAgentConfig.ActivityTimeout * TimeSpan.TicksPerSecond;
            tcpPing();
            
        }
@@ -44,11 +44,8 @@ namespace com.cyvilix.agent
         private static void activityCallback(Object obj)
         {
             long now = System.DateTime.Now.Ticks;
-            object[] anArray = new object[] {  "checking timeout ping now " , now , " activeticks: " ,activeTicks  , " diff " , now - activeTicks  , " nano " , nanoTimeout } ;
-
-
-            com.cyvilix.common.Log.Message(String.Concat(anArray));
-            if ((now - activeTicks) > nanoTimeout)
+            com.cyvilix.common.Log.Message(String.Concat(new object[] {  "checking timeout ping now " , now , " activeticks: " ,activeTicks  , " diff " , now - activeTicks  , " nano " , timeoutTicks } ));
+            if ((now - activeTicks) > timeoutTicks)
                 tcpPing();
         }
     }
