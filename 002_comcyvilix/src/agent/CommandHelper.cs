@@ -399,33 +399,33 @@ namespace com.cyvilix.agent
 
             int postLength = postProcess.Length;
 
-            int index2 = 0;
+            int lineEnd = 0;
             
             int pastIndex = 0;
             
             String diff = String.Empty;
 
-            int reportLength = 0;
+            int passes = 0;
 
-            while (index <= postLength && index2 > -1)
+            while (index <= postLength && lineEnd > -1)
             {
-                if (reportLength > 2000)
+                if (passes > 2000)
                 { 
                     Log.Message("Infinite loop trying to diff softwares. Cyvilix ErrorCode: CT1100");
                     return String.Empty;
                 }
-                reportLength++;
+                passes++;
 
-                index2 = postProcess.IndexOf('\n', index);
+                lineEnd = postProcess.IndexOf('\n', index);
                 
-                if (index2 == -1)
+                if (lineEnd == -1)
                    break;
 
-                index = index2 + 1;
+                index = lineEnd + 1;
 
-                int currentLength =  index2 - pastIndex;
+                int currentLength =  lineEnd - pastIndex;
 
-                if (pastIndex == index2 || pastIndex < 0 || index2 < 0 || index2 > postProcess.Length - 1 || pastIndex > postProcess.Length - 1 || pastIndex >= index2 || currentLength < 0 || currentLength + pastIndex > postLength) 
+                if (pastIndex == lineEnd || pastIndex < 0 || lineEnd < 0 || lineEnd > postProcess.Length - 1 || pastIndex > postProcess.Length - 1 || pastIndex >= lineEnd || currentLength < 0 || currentLength + pastIndex > postLength) 
                     continue; 
                             
                 String targetString = postProcess.Substring(pastIndex, currentLength);
