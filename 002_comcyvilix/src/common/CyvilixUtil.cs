@@ -14,25 +14,25 @@ namespace com.cyvilix.common
             int major = 0;
             try
             {
-                major = Convert.ToInt32(ver.Major);
+                major = ver.Major;
             }
             catch (Exception ignored) { /* noop */ }
             int minor = 0;
             try
             {
-                minor = Convert.ToInt32(ver.Minor);
+                minor = ver.Minor;
             }
             catch (Exception ignored) { /* noop */ }
             int build = 0;
             try
             {
-                build = Convert.ToInt32(ver.Build);
+                build = ver.Build;
             }
             catch (Exception ignored) { /* noop */ }
             int rev = 0;
             try
             {
-                rev = Convert.ToInt32(ver.Revision);
+                rev = ver.Revision;
             }
             catch (Exception ignored) { /* noop */ }
             return ((major * 1000000) + (minor * 10000) + (build * 100) + rev);

@@ -106,8 +106,8 @@ namespace com.cyvilix.common
 
         public static string GetCurrentTimestamp()
         {
-            return DateTime.Now.ToShortDateString().ToString() + " " +
-                DateTime.Now.ToLongTimeString().ToString();
+            return DateTime.Now.ToShortDateString() + " " +
+                DateTime.Now.ToLongTimeString();
         }
 
         private static string GetLogLevel(int level)
