@@ -54,7 +54,7 @@ namespace com.cyvilix.common
 			{
 				// Resolves in the background. The address stays null until RespCallback runs, and
 				// the given name remains the display name.
-				IAsyncResult ar = Dns.BeginResolve (machine, new AsyncCallback(RespCallback), this);
+				Dns.BeginResolve (machine, new AsyncCallback(RespCallback), this);
 				DisplayName = machine;
 			}
 			else
@@ -126,23 +126,23 @@ namespace com.cyvilix.common
 					IPAddress ip = hostEntry.AddressList[0];
 					if (_sHosts.ContainsKey (hostEntry.HostName))
 					{
-						RemoteEndPoint ret1 = (RemoteEndPoint)_sHosts[hostEntry.HostName];
-						ret1.IPAddress = ip;
-						ret1.IPHostEntry = hostEntry;
-						if (ret1.ForceDisplay == false)
-							ret1.DisplayName = hostEntry.HostName;
-						_sHosts[name] = ret1;
-						return ret1;
+						RemoteEndPoint cached = (RemoteEndPoint)_sHosts[hostEntry.HostName];
+						cached.IPAddress = ip;
+						cached.IPHostEntry = hostEntry;
+						if (cached.ForceDisplay == false)
+							cached.DisplayName = hostEntry.HostName;
+						_sHosts[name] = cached;
+						return cached;
 					}
 					else if (_sHosts.ContainsKey (ip.ToString()))
 					{
-						RemoteEndPoint ret1 = (RemoteEndPoint)_sHosts[ip.ToString()];
-						ret1.IPAddress = ip;
-						ret1.IPHostEntry = hostEntry;
-						if (ret1.ForceDisplay == false)
-							ret1.DisplayName = hostEntry.HostName;
-						_sHosts[name] = ret1;
-						return ret1;
+						RemoteEndPoint cached = (RemoteEndPoint)_sHosts[ip.ToString()];
+						cached.IPAddress = ip;
+						cached.IPHostEntry = hostEntry;
+						if (cached.ForceDisplay == false)
+							cached.DisplayName = hostEntry.HostName;
+						_sHosts[name] = cached;
+						return cached;
 					}
 				}
 			}
@@ -154,8 +154,7 @@ namespace com.cyvilix.common
 
 			if (name == null)
 				name = String.Empty;
-			RemoteEndPoint ret = new RemoteEndPoint (name);
-			return ret;
+			return new RemoteEndPoint (name);
 			
 		}
 		/// <summary>
