@@ -243,8 +243,7 @@ namespace com.cyvilix.common
         try 
         {
           StringWriter w   = new StringWriter();
-          TextWriter   wtr = w;
-          ser.Serialize(wtr, xml);
+          ser.Serialize(w, xml);
           str = w.ToString();
         }
         catch (Exception e) 
