@@ -17,7 +17,7 @@ namespace com.cyvilix.common
 				public class XMLStreamParser
 				{
 								private Stream _stream;
-								private Socket _listener;
+								private Socket _client;
 								private TaskRecord _adminRecord;
 								private TaskRecord _serviceClientRecord;
 								private ArrayList serviceClientList = new ArrayList();
@@ -36,7 +36,7 @@ namespace com.cyvilix.common
 	
 				public void Start(Socket client)
 				{
-										_listener = client;
+										_client = client;
 										Start ();
 				}
 
