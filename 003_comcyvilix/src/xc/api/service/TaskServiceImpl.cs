@@ -36,7 +36,7 @@ namespace com.cyvilix.xc.api.service
         
         
         BaseConnectionService service = ConnectionServiceFactory.GetConnectionService(ServiceConnectionType.Remote);
-	    TaskReportDataInterface data = service.execute(tsk);
+	    service.execute(tsk);
 		
 		//get the task report from the task manager
 	    TaskRecord record = TaskManager.getStatus(taskId);
@@ -56,10 +56,10 @@ namespace com.cyvilix.xc.api.service
        else
        {
 	     // Task takes its receivers as an ArrayList, so the array is copied element by element.
-	     ArrayList receivre = new ArrayList();
+	     ArrayList receiverList = new ArrayList();
 	     for(int i = 0; i < receivers.Length; i++)
-	     receivre.Add(receivers[i]);
-       Task tsk = new Task(taskId, "ListFiles","tcp", receivre, false);
+	     receiverList.Add(receivers[i]);
+       Task tsk = new Task(taskId, "ListFiles","tcp", receiverList, false);
         tsk.ListFilesDirName = dirName;
         tsk.Originator = "ServiceClient";
         
@@ -77,10 +77,10 @@ namespace com.cyvilix.xc.api.service
          throw new CyvilixException("Cyvilix ErrorCode TSIM1321: Receiver list is empty");
        else
        {
-	  	ArrayList receivre = new ArrayList();
+	  	ArrayList receiverList = new ArrayList();
 		for(int i = 0; i < receivers.Length; i++)
-			receivre.Add(receivers[i]);
-          Task tsk = new Task(taskId, "DeleteFiles", "tcp", receivre, false);
+			receiverList.Add(receivers[i]);
+          Task tsk = new Task(taskId, "DeleteFiles", "tcp", receiverList, false);
           tsk.DeleteFileName = fileName;
           tsk.Originator = "ServiceClient";
         
@@ -97,13 +97,13 @@ namespace com.cyvilix.xc.api.service
         if(receivers == null || receivers.Length == 0)
             throw new CyvilixException("Cyvilix ErrorCode TSIM1001: Receiver list is empty");
 
-		ArrayList receivre = new ArrayList();
+		ArrayList receiverList = new ArrayList();
 	    for(int i =0; i < receivers.Length; i++)
-		   receivre.Add(receivers[i]);
+		   receiverList.Add(receivers[i]);
 
 		// The whole fileToCopy string, with any directory part, prefixes this id.
 		string taskId = fileToCopy + "_" + System.Guid.NewGuid().ToString();
-		Task tsk = new Task(taskId,"FileCopy", GetTransportMode(transportMode) , receivre, false);
+		Task tsk = new Task(taskId,"FileCopy", GetTransportMode(transportMode) , receiverList, false);
         tsk.CopyFileLocalDir = sourceFolder;
 		tsk.CopyFileName = fileToCopy;
 		tsk.CopyFileRemoteDir = destinationFolder;
@@ -151,11 +151,11 @@ namespace com.cyvilix.xc.api.service
         if(receivers == null || receivers.Length == 0)
             throw new CyvilixException("Cyvilix ErrorCode TSIM1001: Receiver list is empty");
 
-		ArrayList receivre = new ArrayList();
+		ArrayList receiverList = new ArrayList();
 	    for(int i =0; i < receivers.Length; i++)
-		   receivre.Add(receivers[i]);
+		   receiverList.Add(receivers[i]);
         // The command type given here is set to msi or exe just below.
-        Task tsk = new Task(taskId,"CommandType", GetTransportMode(transportMode) , receivre, false);
+        Task tsk = new Task(taskId,"CommandType", GetTransportMode(transportMode) , receiverList, false);
 		if(GetInstallType(installType) == "msi")
 	    tsk.CommandType = "msi";
 		else
