@@ -120,12 +120,12 @@ namespace com.cyvilix.xc.api.service
 	       // Keys are file names and values are the ArrayList of receivers for each. Hashtable
 	       // order is unspecified, so ids come back in no set order.
 	       Hashtable tasks =  parser.ParseCSV(sourceFolder,csvFilePath);
-		   IEnumerator taskId = tasks.Keys.GetEnumerator();
+		   IEnumerator fileNames = tasks.Keys.GetEnumerator();
 		   string[] ret = new string[tasks.Count];
 		   int i = 0;
-		   while(taskId.MoveNext())
+		   while(fileNames.MoveNext())
 		   {
-		       string fileName = taskId.Current as string;
+		       string fileName = fileNames.Current as string;
                //get the list of clients
                ArrayList receivers =(ArrayList)tasks[fileName];
                // Files with no receivers get no task, so the last slots of the returned array stay
