@@ -24,7 +24,7 @@ namespace com.cyvilix.xc.api.service
 																				// are not handled.
 																				tmpTargetArray = readLine.Split (delimiter);
     																			if (tmpTargetArray != null && tmpTargetArray.Length > 0) {
-																								bool isFile = true;
+																								bool isKey = true;
 																								bool isDir = false;
 																								String fileKey = null;
 																								foreach (String value in tmpTargetArray)
@@ -32,7 +32,7 @@ namespace com.cyvilix.xc.api.service
 																												if(value!=null && value.Trim().Length>0){
 																																// The first non-blank value in a row is the key;
 																																// later values name files in the source folder.
-																																if (isFile){
+																																if (isKey){
 																																				fileKey = value;
 																																}else if(!isDir){
 
@@ -53,7 +53,7 @@ namespace com.cyvilix.xc.api.service
 																								}
 																								// Set after every value, blank ones too, so a row
 																								// starting with a blank cell has no key.
-																								isFile = false;
+																								isKey = false;
 																				}
 																}
 												}
