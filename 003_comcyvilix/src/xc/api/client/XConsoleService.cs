@@ -79,8 +79,7 @@ namespace com.cyvilix.xc.api.client
 								}
 
 								public bool IsServiceRunning () {
-												bool isRunning = _adminService.IsAdminAlive ();
-												return isRunning;
+												return _adminService.IsAdminAlive ();
 								}
 
 								public TaskServiceInterface GetTaskService () {

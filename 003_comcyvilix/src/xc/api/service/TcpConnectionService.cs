@@ -38,8 +38,6 @@ namespace com.cyvilix.xc.api.service
 								/// </summary>
 								public override TaskReportDataInterface execute (Task task)
 								{
-												TaskRecord results = null;
-
 												try
 												{
 																this.Connect();
@@ -67,7 +65,7 @@ namespace com.cyvilix.xc.api.service
 												}
 												
 
-												return results;
+												return null;
 								}
 
 								/// <summary>
