@@ -241,10 +241,10 @@ namespace com.cyvilix.xc.api.service
     private string GetInstallType(string type)
 	{
 		type = type.ToUpper(); 
-		string t = "msi";
+		string installType = "msi";
 		if(type.IndexOf("EXE") != -1)
-			t = "exe";
-	return t;
+			installType = "exe";
+	return installType;
 	}
 
 	}
