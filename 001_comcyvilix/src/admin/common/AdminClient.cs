@@ -241,9 +241,9 @@ namespace com.cyvilix.admin.common{
 				}
 				
 				socket=new TcpClient();   
-				Log.Message("Conection attempt for TCP task, "+task.TaskName+", on remote agent -  name= "+hostname+", port = " + 65000);
+				Log.Message("Conection attempt for TCP task, "+task.TaskName+", on remote agent -  name= "+hostname+", port = " + CyvilixConstants.AgentTCPListenerPort);
 				// Agents are always reached on fixed port 65000 for TCP and ping tasks.
-				socket.Connect(hostname,65000);   
+				socket.Connect(hostname,CyvilixConstants.AgentTCPListenerPort);   
 			}
 			catch(Exception ex)
 			{
