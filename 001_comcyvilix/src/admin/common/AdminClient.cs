@@ -236,8 +236,7 @@ namespace com.cyvilix.admin.common{
 				// the task failure is reported.
 				if(!host.Resolved)
 				{
-					CyvilixException ex = new CyvilixException("CyviLix ErrorCode ADCL1258. Hostname " + hostname + " cannot be resolved");
-					throw ex;
+					throw new CyvilixException("CyviLix ErrorCode ADCL1258. Hostname " + hostname + " cannot be resolved");
 				}
 				
 				socket=new TcpClient();   
@@ -357,7 +356,7 @@ namespace com.cyvilix.admin.common{
 			ArrayList joinList=null;
 			string[] receivers = task.GetReceivers();
 			ArrayList chainReceiverList=new ArrayList();
-			Hashtable tempRemoteAddressTable = new Hashtable();
+			Hashtable hostnameByAddress = new Hashtable();
 			Hashtable failedTable=new Hashtable();
 			// Every receiver starts in failedTable; each one that joins is removed, and the rest
 			// are reported as failures.
@@ -367,10 +366,10 @@ namespace com.cyvilix.admin.common{
 				{
 					// The first DNS address is used, and the map keyed by it turns endpoints back
 					// into hostnames for failure records.
-					IPAddress tempIPAddress = Dns.GetHostByName(receivers[i]).AddressList[0];
+					IPAddress address = Dns.GetHostByName(receivers[i]).AddressList[0];
 					Log.Message("ADCL 7632: Adding to P2PCHAIN: " + receivers[i]);
-                    tempRemoteAddressTable.Add(tempIPAddress, receivers[i]);
-					IPEndPoint remoteIPEndPoint=new IPEndPoint(tempIPAddress,CyvilixConstants.P2pChainPort);
+                    hostnameByAddress.Add(address, receivers[i]);
+					IPEndPoint remoteIPEndPoint=new IPEndPoint(address,CyvilixConstants.P2pChainPort);
 					failedTable.Add(remoteIPEndPoint,remoteIPEndPoint);
 					chainReceiverList.Add(remoteIPEndPoint);
 				}
@@ -398,7 +397,7 @@ namespace com.cyvilix.admin.common{
 					chainRecord.TaskName=task.TaskName;
 					if(offlineAddress is IPEndPoint)
 					{		
-                        chainRecord.SenderHostname = (string)tempRemoteAddressTable[((IPEndPoint)offlineAddress).Address];
+                        chainRecord.SenderHostname = (string)hostnameByAddress[((IPEndPoint)offlineAddress).Address];
 						chainRecord.ExceptionMessage="Cyvilix ErrorCode: ADCL1280.Receiver could't join P2PStreaming session: "+((IPEndPoint)offlineAddress).ToString();
 					}
 					else
@@ -441,30 +440,30 @@ namespace com.cyvilix.admin.common{
             Hashtable failedTable = new Hashtable();
 			// Working copy of the receiver names; the two passes below size and then fill the
 			// accepted array.
-			string[] hasReceivers=new string[receivers.Length];
+			string[] receiverNames=new string[receivers.Length];
 			for(int i=0;i<receivers.Length;i++)
 			{
-				hasReceivers[i]=receivers[i];
+				receiverNames[i]=receivers[i];
 			}
 			int counter = 0;
 			// First pass counts receivers with an address so the accepted array has exact length;
 			// the rest are marked failed right away.
-			for(int i=0;i<hasReceivers.Length;i++)
+			for(int i=0;i<receiverNames.Length;i++)
 			{
-				if(((RemoteEndPoint)hasReceivers[i]).IPAddress!=null)
+				if(((RemoteEndPoint)receiverNames[i]).IPAddress!=null)
 					counter++;
                 else
-                    failedTable.Add(hasReceivers[i], hasReceivers[i]);
+                    failedTable.Add(receiverNames[i], receiverNames[i]);
 			}
 			String[] mcastAcceptReceivers=new String[counter];
 			counter=0;
-			for(int i=0;i<hasReceivers.Length;i++)
+			for(int i=0;i<receiverNames.Length;i++)
 			{
-				if(((RemoteEndPoint)hasReceivers[i]).IPAddress!=null)
+				if(((RemoteEndPoint)receiverNames[i]).IPAddress!=null)
 				{
 					// Keyed by the RemoteEndPoint hostname, which must match the names that
 					// sessionRestart returns in joinList.
-					mcastAcceptReceivers[counter]=((RemoteEndPoint)hasReceivers[i]).Hostname;
+					mcastAcceptReceivers[counter]=((RemoteEndPoint)receiverNames[i]).Hostname;
                     failedTable.Add(mcastAcceptReceivers[counter], mcastAcceptReceivers[counter]);
 					Log.Message("ADCL adding "+mcastAcceptReceivers[counter]+" to receiver list");
 					counter++;
@@ -648,8 +647,7 @@ namespace com.cyvilix.admin.common{
 
 						else
 						{
-							CyvilixException ex=new CyvilixException("Cyvilix ErrorCode ADCL8231: Can't execute task");
-							throw ex;
+							throw new CyvilixException("Cyvilix ErrorCode ADCL8231: Can't execute task");
 						}
 					}
 					catch(Exception e)
@@ -688,8 +686,7 @@ namespace com.cyvilix.admin.common{
 
 						else
 						{
-							CyvilixException ex=new CyvilixException("Cyvilix ErrorCode ADCL8431: Can't execute task");
-							throw ex;
+							throw new CyvilixException("Cyvilix ErrorCode ADCL8431: Can't execute task");
 						}
 					}
 					catch(Exception e)
@@ -725,8 +722,7 @@ namespace com.cyvilix.admin.common{
 						}
 						else
 						{
-							CyvilixException ex=new CyvilixException("Cyvilix ErrorCode ADCL8232: Can't execute task");
-							throw ex;
+							throw new CyvilixException("Cyvilix ErrorCode ADCL8232: Can't execute task");
 						}
 					}
 					catch(Exception e)
@@ -817,7 +813,7 @@ namespace com.cyvilix.admin.common{
 		{
 			// Only the first offline address in the list is reported.
 			IPAddress offlineAddress=(IPAddress)ar.OfflineList[0];
-			Log.Message(System.DateTime.Now.ToShortDateString().ToString()+" "+System.DateTime.Now.ToLongTimeString().ToString()+":This member went offline at : "+ offlineAddress.ToString());
+			Log.Message(System.DateTime.Now.ToShortDateString()+" "+System.DateTime.Now.ToLongTimeString()+":This member went offline at : "+ offlineAddress.ToString());
 			string hostname=offlineAddress.ToString();
 			try
 			{
@@ -852,7 +848,7 @@ namespace com.cyvilix.admin.common{
 			// Only the first offline endpoint is reported; its port is dropped and only the
 			// address is looked up.
 			IPEndPoint remoteIPEndPoint=(IPEndPoint)ar.OfflineList[0];
-			Log.Message(System.DateTime.Now.ToShortDateString().ToString()+" "+System.DateTime.Now.ToLongTimeString().ToString()+":This member went offline at : "+ remoteIPEndPoint.ToString());
+			Log.Message(System.DateTime.Now.ToShortDateString()+" "+System.DateTime.Now.ToLongTimeString()+":This member went offline at : "+ remoteIPEndPoint.ToString());
 			string hostname=remoteIPEndPoint.Address.ToString();
 			try
 			{
