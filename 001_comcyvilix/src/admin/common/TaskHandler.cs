@@ -11,7 +11,7 @@ namespace com.cyvilix.admin.common
 	/// </summary>
 	public class TaskHandler
 	{
-        private static TaskHandler _agent = null;
+        private static TaskHandler _instance = null;
         private static MPQueue _tcpTaskQueue;
         private static MPQueue _mcastTaskQueue;
         private static MPQueue _pgmTaskQueue;
@@ -36,9 +36,9 @@ namespace com.cyvilix.admin.common
         {
             lock(singletonLock)
             {
-                if(_agent == null)
-                    _agent = new TaskHandler();
-                return _agent;
+                if(_instance == null)
+                    _instance = new TaskHandler();
+                return _instance;
             }
         }
 
@@ -134,7 +134,7 @@ namespace com.cyvilix.admin.common
         /// </summary>
         public void Dispose()
         {
-            _agent = null;
+            _instance = null;
             _tcpTaskQueue = null;
             _mcastTaskQueue = null;
             _pgmTaskQueue = null;
@@ -237,10 +237,10 @@ namespace com.cyvilix.admin.common
         /// </summary>
         public void AddCopyFileTask(string taskId, string taskName, string fileToCopy, string sourceFolder, string destinationFolder, string sendTransportMode, ArrayList receivers)
         {
-            Task task = new CopyFileTask(taskId, taskName, sendTransportMode, receivers, true);
-            (task as CopyFileTask).CopyFileLocalDir = sourceFolder;
-            (task as CopyFileTask).CopyFileName = fileToCopy;
-            (task as CopyFileTask).CopyFileRemoteDir = destinationFolder;
+            CopyFileTask task = new CopyFileTask(taskId, taskName, sendTransportMode, receivers, true);
+            task.CopyFileLocalDir = sourceFolder;
+            task.CopyFileName = fileToCopy;
+            task.CopyFileRemoteDir = destinationFolder;
             TaskManager.addTask(task);
             Log.Message("CPCHKP1: Task Submitted " + taskId);
             AddTask(task);
