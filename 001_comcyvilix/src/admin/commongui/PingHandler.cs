@@ -18,7 +18,7 @@ namespace com.cyvilix.admin.commongui
 	public class PingHandler
 	{
 		// class privates
-		private static PingHandler _agent = null;
+		private static PingHandler _instance = null;
 		private static MPQueue      _ipAddressMPQueue = null;
 
 		/// <summary>
@@ -28,11 +28,11 @@ namespace com.cyvilix.admin.commongui
 		{
 			_ipAddressMPQueue = new MPQueue();
 			// Create and start a new thread that executes the Run method
-			Thread t1 = new Thread( new ThreadStart( Run ) );
+			Thread worker = new Thread( new ThreadStart( Run ) );
 
-			t1.Name = "cyviLix Ping Handler";
-			t1.IsBackground = true;
-			t1.Start();
+			worker.Name = "cyviLix Ping Handler";
+			worker.IsBackground = true;
+			worker.Start();
 		}
 
 		/// <summary>
@@ -43,11 +43,11 @@ namespace com.cyvilix.admin.commongui
 		{
 			// This check is not locked, so two threads calling it for the first time together can
 			// each create an instance, and each instance starts its own thread.
-			if ( _agent == null )
+			if ( _instance == null )
 			{
-				_agent = new PingHandler();
+				_instance = new PingHandler();
 			}
-			return _agent;
+			return _instance;
 		}
 
 		/// <summary>
@@ -78,7 +78,7 @@ namespace com.cyvilix.admin.commongui
 		{
 			// Closing the queue releases the worker blocked in remove, which then ends.
 			_ipAddressMPQueue.close();
-			_agent = null;
+			_instance = null;
 			_ipAddressMPQueue = null;
 		}
 
