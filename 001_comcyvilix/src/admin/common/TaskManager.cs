@@ -107,14 +107,14 @@ namespace com.cyvilix.admin.common
 		/// Removes Completed and Interrupted tasks from both tables, deletes their report files,
 		/// then drops names left with no IDs. Keys are gathered first because removing from a
 		/// Hashtable while enumerating it throws. Each failure is logged and the passes continue.
-		/// dataStructureFail turning false marks that at least one step failed.
+		/// allCleared turning false marks that at least one step failed.
 		/// </summary>
 		public static void clearCompletedList()
 
 		{
 			Hashtable completedList = new Hashtable();
 
-			bool dataStructureFail = true;
+			bool allCleared = true;
 
 			string criticalError = string.Empty;
 
@@ -137,7 +137,7 @@ namespace com.cyvilix.admin.common
 						}
 						catch (Exception e)
 						{
-							dataStructureFail = false;
+							allCleared = false;
 							criticalError = e.ToString();
 							Log.Error("Cyvilix ErrorCode TS1001: TaskManager clearCompletedList. ",e);
 						}
@@ -186,7 +186,7 @@ namespace com.cyvilix.admin.common
 			  }
 			  catch (Exception e)
 			  {
-				dataStructureFail = false;
+				allCleared = false;
 				criticalError = e.ToString();
 				Log.Error("CyviLix ErrorCode: TS1002. TaskManager clearCompletedList. ",e);
 			  }
@@ -213,7 +213,7 @@ namespace com.cyvilix.admin.common
 				  }
 				  catch (Exception e)
 			      {
-					dataStructureFail = false;
+					allCleared = false;
 					criticalError = e.ToString();
 					Log.Error("CyviLix ErrorCode: TS1003. TaskManager clearCompletedList.",e);
 				  }
@@ -233,7 +233,7 @@ namespace com.cyvilix.admin.common
 			  }
 			  catch (Exception e)
 			  {
-				dataStructureFail = false;
+				allCleared = false;
 				criticalError = e.ToString();
 				Log.Error("Cyvilix ErrorCode TS1203. TaskManager clearCompletedList.",e);
 			  }
@@ -241,7 +241,7 @@ namespace com.cyvilix.admin.common
 
 			// This is thrown only after every pass has run, so one failure does not stop the rest
 			// from being cleared.
-			if (!dataStructureFail)
+			if (!allCleared)
 				throw new CyvilixException ("Unable to clear files.  CyviLix ErrorCode: TS1013.\n\t User may not have sufficient permissions.\n\tTry manually deleting files in " + CyvilixConstants.CyvilixHome + "\\report");
 
 		}
