@@ -26,7 +26,7 @@ namespace com.cyvilix.admin.common
 		/// Timeout in DateTime ticks (100 ns units), not nanoseconds; compared directly with
 		/// DateTime.Now.Ticks differences.
 		/// </summary>
-		private static long nanoTimeout;
+		private static long timeoutTicks;
 
 		private static Hashtable hostMap;
 
@@ -57,7 +57,7 @@ namespace com.cyvilix.admin.common
 				timer = new System.Threading.Timer(new System.Threading.TimerCallback(activityCallback), null,1000L*XmlAdminConfig.ActivityTimeout,1000L*XmlAdminConfig.ActivityTimeout);
 				// Seconds to ticks: 30 s gives 30 * 10,000,000 = 300,000,000 ticks. If this line
 				// is not reached it stays 0 and every timed check queues a registration.
-				nanoTimeout=XmlAdminConfig.ActivityTimeout * 10000000L;
+				timeoutTicks=XmlAdminConfig.ActivityTimeout * 10000000L;
 			}
 			catch(Exception ex)
 			{
@@ -146,9 +146,9 @@ namespace com.cyvilix.admin.common
 				Agent agent=(Agent)hostMap[hostname];
 								
 				long ticks=System.DateTime.Now.Ticks;
-				Log.Message("checking timeout ping now "+ticks + " activeticks: "+ agent.activeTicks + " diff " + (ticks-agent.activeTicks) + " nano "+nanoTimeout);
+				Log.Message("checking timeout ping now "+ticks + " activeticks: "+ agent.activeTicks + " diff " + (ticks-agent.activeTicks) + " nano "+timeoutTicks);
 				//if callack and expired time continue, 
-				if(checkTime && (ticks - agent.activeTicks) < nanoTimeout && checkTime!=false)
+				if(checkTime && (ticks - agent.activeTicks) < timeoutTicks && checkTime!=false)
 				{
 					continue;
 				}               
