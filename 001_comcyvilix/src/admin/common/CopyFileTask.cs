@@ -36,10 +36,10 @@ namespace com.cyvilix.admin.common
         /// </summary>
         private void handleMcastProgressCB(IAsyncProgressResult ar)
         {
-            int curr_cc = ar.Count;
-            curr_cc = (curr_cc == 11) ? 10 : curr_cc;
+            int count = ar.Count;
+            count = (count == 11) ? 10 : count;
             Task t = (Task)ar.State;
-            t.CopyFileProgressCount = curr_cc;
+            t.CopyFileProgressCount = count;
             // immediately refresh this task in the UI
             GUILog.refreshTaskReport(t.TaskID);
         }
@@ -69,7 +69,7 @@ namespace com.cyvilix.admin.common
                         // MTU of 1,000 gives 100. Files under ten MTUs give 0.
                         AdminClient._mcastSocket.RegisterProgressCB(
                             new AsyncProgressCB(this.handleMcastProgressCB),
-                            (Object)this,
+                            this,
                             (UInt16)(CopyFileSize / 10 / CyvilixConstants.MulticastMTU));
                     }
                 }
@@ -100,7 +100,7 @@ namespace com.cyvilix.admin.common
 
             try
             {
-                XMLStreamParser p = new XMLStreamParser(networkStream, (TaskRecord)this);
+                XMLStreamParser p = new XMLStreamParser(networkStream, this);
                 p.Start();
             }
             catch (Exception e)

@@ -74,7 +74,7 @@ namespace com.cyvilix.admin.common
 
             try
             {
-                XMLStreamParser p = new XMLStreamParser(networkStream, (TaskRecord)this);
+                XMLStreamParser p = new XMLStreamParser(networkStream, this);
                 p.Start();
             }
             catch (Exception e)
