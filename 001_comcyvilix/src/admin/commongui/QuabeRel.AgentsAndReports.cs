@@ -17,7 +17,7 @@ namespace com.cyvilix.admin.commongui {
 		private void OnAgentManage(object sender, System.EventArgs e) {
 			// Cleared when the server is not running for a start request, so the input and
 			// selection panels stay hidden after the warning.
-			bool b_do_site = true ;
+			bool showPanels = true ;
 			taskReportTree.Enabled = true;
 			// Every panel and input control is hidden first, so only the controls re-shown further
 			// down for the chosen action remain visible.
@@ -67,7 +67,7 @@ namespace com.cyvilix.admin.commongui {
 				// nothing further is set up.
 				if ( ! _serverRunning ) {
 					MessageBox.Show("Please start server.", "Server not running.", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
-					b_do_site = false ;
+					showPanels = false ;
 				}else {
 					firstRadioButtonOnGroupBox.Checked = true;
 					AgentViewTabControl.SelectedIndex = OfflineAgentTabIndex;
@@ -84,7 +84,7 @@ namespace com.cyvilix.admin.commongui {
 				firstRadioButtonOnSelectionGroupBox.Text = "all active";
 				firstLabelOnSelectionGroupBox.Text = "** selection from \"Active\" tab.";
 			}
-			if ( b_do_site ) {
+			if ( showPanels ) {
 				firstRadioButtonOnGroupBox.Enabled = true;
 				firstRadioButtonOnGroupBox.Visible = true;
 				secondRadioButtonOnGroupBox.Enabled = true;
@@ -110,7 +110,7 @@ namespace com.cyvilix.admin.commongui {
 				secondRadioButtonOnSelectionGroupBox.Select();
 				selectionGroupBox.Enabled = true;
 				selectionGroupBox.Visible = true;
-			} // end if b_do_site
+			} // end if showPanels
 		} // end method OnAgentManage
 
 		//on change of radio
@@ -486,7 +486,7 @@ namespace com.cyvilix.admin.commongui {
 					fillReportGroupBox(treeNode.Text);
 					// The selected task node is kept so the "view report" link knows which task to
 					// open.
-					tempTreeNode = treeNode;
+					selectedTaskNode = treeNode;
 					reportGroupBox.Enabled = true;
 					reportGroupBox.Visible = true;
 				}
@@ -528,9 +528,9 @@ namespace com.cyvilix.admin.commongui {
 		private void ViewReportLinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
 			// Uses the node stored by FillMyNodeView; before any task node has been selected this
 			// is null.
-			TaskRecord task = TaskManager.getTaskDataByID(tempTreeNode.Text) ;
+			TaskRecord task = TaskManager.getTaskDataByID(selectedTaskNode.Text) ;
 			if ( task == null ) {
-				logText("Task: " + tempTreeNode.Text + "  not found in database") ;
+				logText("Task: " + selectedTaskNode.Text + "  not found in database") ;
 				return ;
 			} else {
 				showReport(task);

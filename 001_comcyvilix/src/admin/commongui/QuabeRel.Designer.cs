@@ -190,7 +190,7 @@ namespace com.cyvilix.admin.commongui
         private System.Windows.Forms.ProgressBar taskProgressBar;
         private System.Windows.Forms.StatusBar statusBar;
         private System.Windows.Forms.GroupBox reportGroupBox;
-        private System.Windows.Forms.TreeNode tempTreeNode;
+        private System.Windows.Forms.TreeNode selectedTaskNode;
         public bool IsServerRunning
         {
             get { return _serverRunning; }
