@@ -674,7 +674,7 @@ namespace com.cyvilix.admin.commongui
   {
    // EventArgs.Empty is the signal to clear the whole Active list. Any other argument is cast to
    // ListEventArgs, whose IsAdd decides between add and remove.
-   if(((System.EventArgs)e).Equals(System.EventArgs.Empty))
+   if(e.Equals(System.EventArgs.Empty))
     ActiveAgentListBoxClear();
    else
     if(((cyvilix.admin.common.ListEventArgs)e).IsAdd)
