@@ -3,7 +3,7 @@ namespace com.cyvilix.admin.commongui
     public partial class QuabeRel : System.Windows.Forms.Form, com.cyvilix.common.WMIGetID, com.cyvilix.common.GUILogInterface
     {
         /// <summary>
-        /// 必需的设计器变量。
+        /// Required designer variable.
         /// </summary>
         private System.ComponentModel.Container components = null;
         /// <summary>
@@ -226,7 +226,7 @@ namespace com.cyvilix.admin.commongui
         }
 
         /// <summary>
-        /// 清理所有正在使用的资源。
+        /// Clean up any resources being used.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
