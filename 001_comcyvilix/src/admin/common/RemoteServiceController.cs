@@ -170,36 +170,36 @@ namespace com.cyvilix.admin.common
         /// </summary>
         public static void queryDisk(string[] machines)
         {
-            QueryRemoteDisk qrsd = new QueryRemoteDisk(machines);
-            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( qrsd.execute ),"Query Disk" );
+            QueryRemoteDisk query = new QueryRemoteDisk(machines);
+            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( query.execute ),"Query Disk" );
 
         }
 
         public static void queryService(string[] machines)
         {
-            QueryRemoteService qrss =new QueryRemoteService(machines);
-            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( qrss.execute ), "Query Service" );
+            QueryRemoteService query =new QueryRemoteService(machines);
+            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( query.execute ), "Query Service" );
 
         }
 
         public static void queryInstalledSoftware(string[] machines)
         {
-            QueryRemoteInstalledSoftware qrsis = new QueryRemoteInstalledSoftware(machines);
-            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( qrsis.execute ), "Query Installed Software" );
+            QueryRemoteInstalledSoftware query = new QueryRemoteInstalledSoftware(machines);
+            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( query.execute ), "Query Installed Software" );
         }
 
         public static void queryInstalledHotFixes(string[] machines)
         {
-            QueryRemoteHotFixes qrs = new QueryRemoteHotFixes(machines);
+            QueryRemoteHotFixes query = new QueryRemoteHotFixes(machines);
             // Hotfix results are queued under the same state label as the software query; execute
             // does not read the label.
-            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( qrs.execute ), "Query Installed Software" );
+            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( query.execute ), "Query Installed Software" );
         }
 
         public static void queryProcess(string[] machines)
         {
-            QueryRemoteProcess qrp = new QueryRemoteProcess(machines);
-            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( qrp.execute ), "Query Process" );
+            QueryRemoteProcess query = new QueryRemoteProcess(machines);
+            System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( query.execute ), "Query Process" );
         }
 
         /// <summary>
