@@ -103,8 +103,6 @@ namespace com.cyvilix.admin.commongui {
 				clearButtonOnGroupBox.Visible = false;
 				inputGroupBox.Visible = true;
 				inputGroupBox.Enabled = true;
-				inputGroupBox.Visible = true;
-				inputGroupBox.Enabled = true;
 				// Selecting the second selection radio button gives the selection group a defined
 				// choice each time the panel is opened.
 				secondRadioButtonOnSelectionGroupBox.Select();
@@ -373,10 +371,6 @@ namespace com.cyvilix.admin.commongui {
 		}
 
 		private void OnMonitorTaskMenuClick(object sender, System.EventArgs e) {
-			if( inputGroupBox.Visible == true ) {
-				inputGroupBox.Enabled = true;
-				inputGroupBox.Visible = false;
-			}
 			if( inputGroupBox.Visible == true ) {
 				inputGroupBox.Enabled = true;
 				inputGroupBox.Visible = false;

@@ -119,8 +119,6 @@ namespace com.cyvilix.admin.commongui
             // The input and info group boxes stay centred in the right panel when it is resized.
             // On a panel of 800 by 600 and a box of 400 by 200, the location is (200, 200).
             inputGroupBox.Location = new Point((RightPanel.Width - inputGroupBox.Width) / 2, (RightPanel.Height - inputGroupBox.Height) / 2);
-            inputGroupBox.Location = new Point((RightPanel.Width - inputGroupBox.Width) / 2, (RightPanel.Height - inputGroupBox.Height) / 2);
-            infoGroupBox.Location = new Point((RightPanel.Width - infoGroupBox.Width) / 2, (RightPanel.Height - infoGroupBox.Height) / 2);
             infoGroupBox.Location = new Point((RightPanel.Width - infoGroupBox.Width) / 2, (RightPanel.Height - infoGroupBox.Height) / 2);
         }
         private void OnAgentPanelSizeChange(object sender, EventArgs e)
