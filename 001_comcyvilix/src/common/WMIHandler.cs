@@ -27,7 +27,7 @@ namespace com.cyvilix.common{
 		// This function handles the return value gets stored
 		// and also sets a boolean received upon Async complete
 		// e is the net result of the asynchronous call from the
-		// server with the results in it, which is store in newObject.
+		// server with the results in it, which is stored in returnObject.
 		public void Done(object sender, ObjectReadyEventArgs e)
 		{
 			// The flag stays true once any object has arrived; later ObjectReady events only
