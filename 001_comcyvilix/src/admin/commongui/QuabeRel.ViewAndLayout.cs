@@ -97,17 +97,17 @@ namespace com.cyvilix.admin.commongui
             // ArrayList.Adapter wraps the given list instead of copying it, so the Count and items
             // read below come from tabList itself.
             ArrayList aclist = ArrayList.Adapter(tabList);
-            String[] File_list = null;
+            String[] hostNames = null;
             // An empty list gives null rather than a zero-length array, so callers must check for
             // null. Each item is cast to String, and an item of another type throws
             // InvalidCastException.
             if (aclist != null && aclist.Count > 0)
             {
-                File_list = new String[aclist.Count];
+                hostNames = new String[aclist.Count];
                 for (int i = 0; i < aclist.Count; i++)
-                    File_list[i] = (String)aclist[i];
+                    hostNames[i] = (String)aclist[i];
             }
-            return File_list;
+            return hostNames;
 		}
 
         private void OnRightPanelSizeChange(object sender, EventArgs e)
