@@ -10,7 +10,7 @@ namespace com.cyvilix.admin.common
 		Hashtable _clients;
 		ListWithChangedEvent _activeHostnames;
 		ListWithChangedEvent _offlineHostnames;
-		static RemoteEndPointHandler _service;
+		static RemoteEndPointHandler _instance;
 
 		RemoteEndPointHandler()
 		{
@@ -23,10 +23,10 @@ namespace com.cyvilix.admin.common
 
 		public static RemoteEndPointHandler GetInstance()
 		{
-			if (_service == null)
-				_service = new RemoteEndPointHandler();
+			if (_instance == null)
+				_instance = new RemoteEndPointHandler();
 
-			return _service;
+			return _instance;
 		}
 
 		public void AddRemoteClient(string hostname, bool forceDisplay) 
@@ -103,7 +103,7 @@ namespace com.cyvilix.admin.common
 			_offlineHostnames.Clear();		
 			_offlineHostnames = null;
 			_clients = null;
-			_service = null;
+			_instance = null;
 		}
 
 		public int GetActiveCount() 
