@@ -300,7 +300,7 @@ namespace com.cyvilix.admin.commongui {
 		protected void AllAgentListBoxContextMenuPopupEventHandler(object sender, System.EventArgs e){
 			// This item is created on each popup and only added when the menu was opened over the
 			// active agent tab.
-			MenuItem s = new MenuItem("C&hange Picture");
+			MenuItem changePictureItem = new MenuItem("C&hange Picture");
 			AllAgentListBoxContextMenu.MenuItems.Clear();
 			// SourceControl tells which control opened the shared context menu; the All list gets
 			// the host and action items.
@@ -312,7 +312,7 @@ namespace com.cyvilix.admin.commongui {
 				AllAgentListBoxContextMenu.MenuItems.Add(MainContextMenuItemStartAgent);//Also Stop Agent or Monitor Agent
 				AllAgentListBoxContextMenu.MenuItems.Add(MainContextMenuItemPingNetwork);
 			} else if (AllAgentListBoxContextMenu.SourceControl == ActiveAgentTab){
-					AllAgentListBoxContextMenu.MenuItems.Add(s);
+					AllAgentListBoxContextMenu.MenuItems.Add(changePictureItem);
 			}
 		}
 
