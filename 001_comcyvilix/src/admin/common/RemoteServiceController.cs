@@ -475,10 +475,10 @@ namespace com.cyvilix.admin.common
                     WMI.installSoftware(_installFilepath, _remoteMachineName, _installFileType, _arguments);
                     GUILog.logText("Software Installed successfully on : " + _remoteMachineName);
                 }
-                catch(CyvilixException mec)
+                catch(CyvilixException ex)
                 {
-                    GUILog.logText("Remote install operation failed for:  "+_installFilepath + " on remote machine: "+_remoteMachineName + " " + mec.Message);
-                    Log.Error("Cyvilix ErrorCode RSCL1002: Remote install operation failed for:  "+_installFilepath + " on remote machine: "+_remoteMachineName, mec);
+                    GUILog.logText("Remote install operation failed for:  "+_installFilepath + " on remote machine: "+_remoteMachineName + " " + ex.Message);
+                    Log.Error("Cyvilix ErrorCode RSCL1002: Remote install operation failed for:  "+_installFilepath + " on remote machine: "+_remoteMachineName, ex);
                 }
                 catch(Exception e)
                 {
@@ -517,10 +517,10 @@ namespace com.cyvilix.admin.common
                     WMI.unInstallSoftware(_software, _remoteMachineName);
                     GUILog.logText("Software " + _software + " UnInstalled successfully on : " + _remoteMachineName);
                 }
-                catch(CyvilixException mec)
+                catch(CyvilixException ex)
                 {
-                    GUILog.logText("Remote uninstall operation failed for: "+_software + " on remote machine: "+_remoteMachineName + " " + mec.Message);
-                    Log.Error("Cyvilix ErrorCode 1202: Remote uniinstall operation failed for:  "+_software + " on remote machine: "+_remoteMachineName, mec);
+                    GUILog.logText("Remote uninstall operation failed for: "+_software + " on remote machine: "+_remoteMachineName + " " + ex.Message);
+                    Log.Error("Cyvilix ErrorCode 1202: Remote uniinstall operation failed for:  "+_software + " on remote machine: "+_remoteMachineName, ex);
                 }
                 catch(Exception e)
                 {
@@ -553,10 +553,10 @@ namespace com.cyvilix.admin.common
                     WMI.createProcessRemote(_processFilePath, _remoteMachineName, _arguments);
                     GUILog.logText("Process created successfully on : " + _remoteMachineName );
                 }
-                catch(CyvilixException mec)
+                catch(CyvilixException ex)
                 {
-                    GUILog.logText("Process create operation failed for:  "+_processFilePath + " on remote machine: "+_remoteMachineName + " " + mec.Message);
-                    Log.Error("Cyvilix ErrorCode 1204: Process creation operation failed for:  "+_processFilePath + " on remote machine: "+_remoteMachineName, mec);
+                    GUILog.logText("Process create operation failed for:  "+_processFilePath + " on remote machine: "+_remoteMachineName + " " + ex.Message);
+                    Log.Error("Cyvilix ErrorCode 1204: Process creation operation failed for:  "+_processFilePath + " on remote machine: "+_remoteMachineName, ex);
                 }
                 catch(Exception e)
                 {
@@ -586,10 +586,10 @@ namespace com.cyvilix.admin.common
                     WMI.endProcessRemote(_processName, _remoteMachineName, _pid);
                     GUILog.logText("WMI call to terminate process completed successfully on : " + _remoteMachineName );
                 }
-                catch(CyvilixException mec)
+                catch(CyvilixException ex)
                 {
-                    GUILog.logText("Process terminate operation failed for:  "+_processName + " on remote machine: "+_remoteMachineName + " " + mec.Message);
-                    Log.Error("Cyvilix ErrorCode 1205: Process creation operation failed for:  "+_processName + " on remote machine: "+_remoteMachineName, mec);
+                    GUILog.logText("Process terminate operation failed for:  "+_processName + " on remote machine: "+_remoteMachineName + " " + ex.Message);
+                    Log.Error("Cyvilix ErrorCode 1205: Process creation operation failed for:  "+_processName + " on remote machine: "+_remoteMachineName, ex);
                 }
                 catch(Exception e)
                 {
@@ -647,10 +647,10 @@ namespace com.cyvilix.admin.common
                     ActivityTimer.pingAll(false);
                     GUILog.logText("Agent Installed successfully on : " + _remoteMachineName);
                 }
-                catch(CyvilixException mec)
+                catch(CyvilixException ex)
                 {
-                    GUILog.logText("Remote install operation failed for:  "+_caPath + " on remote machine: "+_remoteMachineName + " " + mec.Message);
-                    Log.Error("Cyvilix ErrorCode 1207: Remote install operation failed for:  "+_caPath + " on remote machine: "+_remoteMachineName, mec);
+                    GUILog.logText("Remote install operation failed for:  "+_caPath + " on remote machine: "+_remoteMachineName + " " + ex.Message);
+                    Log.Error("Cyvilix ErrorCode 1207: Remote install operation failed for:  "+_caPath + " on remote machine: "+_remoteMachineName, ex);
                 }
                 catch(Exception e)
                 {
