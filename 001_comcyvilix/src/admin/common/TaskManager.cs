@@ -116,8 +116,6 @@ namespace com.cyvilix.admin.common
 
 			bool allCleared = true;
 
-			string criticalError = string.Empty;
-
 			//Add the completed tasks to the completed list; the table is locked while it is
 			//enumerated, so a task added from another thread meanwhile waits
 
@@ -138,7 +136,6 @@ namespace com.cyvilix.admin.common
 						catch (Exception e)
 						{
 							allCleared = false;
-							criticalError = e.ToString();
 							Log.Error("Cyvilix ErrorCode TS1001: TaskManager clearCompletedList. ",e);
 						}
 					}
@@ -187,7 +184,6 @@ namespace com.cyvilix.admin.common
 			  catch (Exception e)
 			  {
 				allCleared = false;
-				criticalError = e.ToString();
 				Log.Error("CyviLix ErrorCode: TS1002. TaskManager clearCompletedList. ",e);
 			  }
 			}//end while
@@ -214,7 +210,6 @@ namespace com.cyvilix.admin.common
 				  catch (Exception e)
 			      {
 					allCleared = false;
-					criticalError = e.ToString();
 					Log.Error("CyviLix ErrorCode: TS1003. TaskManager clearCompletedList.",e);
 				  }
 				}
@@ -234,7 +229,6 @@ namespace com.cyvilix.admin.common
 			  catch (Exception e)
 			  {
 				allCleared = false;
-				criticalError = e.ToString();
 				Log.Error("Cyvilix ErrorCode TS1203. TaskManager clearCompletedList.",e);
 			  }
 			}
