@@ -76,7 +76,6 @@ namespace com.cyvilix.admin.common
                 // Left undisposed because disposing a BufferedStream closes the network stream
                 // still needed for the reply.
                 _outputBufStream = new BufferedStream(networkStream, CyvilixConstants.BufferLength);
-                int writeCC = 0;
                 using (FileStream iFileStream = File.OpenRead(filepath))
                 using (BufferedStream bStream = new BufferedStream(iFileStream, CyvilixConstants.BufferLength))
                 {
@@ -85,7 +84,6 @@ namespace com.cyvilix.admin.common
                     while ((bytesRead = bStream.Read(theBuffer, 0, CyvilixConstants.BufferLength)) > 0)
                     {
                         _outputBufStream.Write(theBuffer, 0, bytesRead);
-                        writeCC += bytesRead;
                     }
                 }
                 // Sends the last partial buffer. Without it, the tail stays in memory while the
