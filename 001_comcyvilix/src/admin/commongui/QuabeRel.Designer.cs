@@ -3,7 +3,7 @@ namespace com.cyvilix.admin.commongui
     public partial class QuabeRel : System.Windows.Forms.Form, com.cyvilix.common.WMIGetID, com.cyvilix.common.GUILogInterface
     {
         /// <summary>
-        /// 必需的设计器变量。
+        /// Required designer variable.
         /// </summary>
         private System.ComponentModel.Container components = null;
         /// <summary>
@@ -190,7 +190,7 @@ namespace com.cyvilix.admin.commongui
         private System.Windows.Forms.ProgressBar taskProgressBar;
         private System.Windows.Forms.StatusBar statusBar;
         private System.Windows.Forms.GroupBox reportGroupBox;
-        private System.Windows.Forms.TreeNode tempTreeNode;
+        private System.Windows.Forms.TreeNode selectedTaskNode;
         public bool IsServerRunning
         {
             get { return _serverRunning; }
@@ -226,7 +226,7 @@ namespace com.cyvilix.admin.commongui
         }
 
         /// <summary>
-        /// 清理所有正在使用的资源。
+        /// Clean up any resources being used.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
