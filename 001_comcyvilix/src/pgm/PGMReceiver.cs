@@ -32,7 +32,7 @@ namespace com.cyvilix.pgm {
 					throw new Exception("Cyvilix ErrroCode: PGMR1001. Error in PGM WSAStartup");
 				}
 				// Try to create socket
-				this._socket = PGMHelper.socket(2 , (int) SocketType.Stream, (int) (ProtocolType)113);
+				this._socket = PGMHelper.socket((int) AddressFamily.InterNetwork, (int) SocketType.Stream, 113);
 				Log.Message("sock returns "+_socket+" ~ 0 "+UInt32.MaxValue);
 				if(_socket == UInt32.MaxValue) {
 					int err = PGMHelper.WSAGetLastError();

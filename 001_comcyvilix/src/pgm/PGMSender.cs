@@ -35,7 +35,7 @@ namespace com.cyvilix.pgm {
 					throw new Exception("Cyvilix ErrroCode: PGMS1001. Error in PGM WSAStartup");
 				}
 				// Try to create socket
-				this._socket = PGMHelper.socket(2, (int) SocketType.Stream, (int) (ProtocolType)113);
+				this._socket = PGMHelper.socket((int) AddressFamily.InterNetwork, (int) SocketType.Stream, 113);
 				Log.Message("sock returns "+_socket+" ~ 0 "+UInt32.MaxValue);
 				if(_socket == UInt32.MaxValue) {
 					int err = PGMHelper.WSAGetLastError();
@@ -73,12 +73,12 @@ namespace com.cyvilix.pgm {
 				rmSendWindow.WindowSizeInBytes = 10000000; // sender window size in bytes
 				// Level 113 and option 1001 set the RM send window; the 12 is
 				// sizeof(RM_SEND_WINDOW), and the result is only logged.
-				int moo = PGMHelper.setsockopt(_socket,
-					(int)113,
+				int optRet = PGMHelper.setsockopt(_socket,
+					113,
 					1001,
 					ref rmSendWindow,
-					(int)12);
-				Log.Message("setsockopt XXX ret: "+moo);
+					12);
+				Log.Message("setsockopt XXX ret: "+optRet);
 				PGMHelper.sockaddr_in sockAddIn = new PGMHelper.sockaddr_in();
 
 				sockAddIn.sin_addr = new PGMHelper.in_addr();
