@@ -508,9 +508,7 @@ namespace com.cyvilix.reliable
 			
 			if (_endPoint._preRegisteredList != null)
 			{
-				System.Object tempObject3;
-				tempObject3 = _endPoint._preRegisteredList.SyncRoot;
-				lock (tempObject3)
+				lock (_endPoint._preRegisteredList.SyncRoot)
 				{
 					if (_endPoint._preRegisteredList.Count > 0)
 						if (EndPoint.debug4)
@@ -521,17 +519,15 @@ namespace com.cyvilix.reliable
 			
 			if (_endPoint._preRegisteredReplyList != null && ipAdr != null)
 			{
-				System.Object tempObject;
-				tempObject = _endPoint._preRegisteredReplyList.SyncRoot;
-				lock (tempObject)
+				lock (_endPoint._preRegisteredReplyList.SyncRoot)
 				{
 					if (EndPoint.debug4)
 						Log.Message("Adding ......" + packet._address.ToString());
 					
-					RemoteEndPoint re1;
-					re1 = (RemoteEndPoint) _endPoint._preRegisteredReplyList[ipAdr];
+					RemoteEndPoint registered;
+					registered = (RemoteEndPoint) _endPoint._preRegisteredReplyList[ipAdr];
 					
-					if (re1 == null)
+					if (registered == null)
 						_endPoint._preRegisteredReplyList.Add(ipAdr, ipAdr);
 					
 					if (EndPoint.debug4)
