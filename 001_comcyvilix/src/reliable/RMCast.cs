@@ -155,9 +155,7 @@ namespace com.cyvilix.reliable
 			DatagramPacket p = _endPoint.receive(queue);
 	    
 			if(EndPoint.debug && p != null)com.cyvilix.common.Log.Message("RMCAST received packet. length: "+p._length);
-			DatagramPacket z = p;
-			p = null;
-			return z;
+			return p;
 		}
 
 		/// <summary>
@@ -169,9 +167,7 @@ namespace com.cyvilix.reliable
 			DatagramPacket p = _endPoint.receive();
 	    
 			if(EndPoint.debug && p != null)com.cyvilix.common.Log.Message("RMCAST received packet. length: "+p._length);
-			DatagramPacket z = p;
-			p = null;
-			return z;
+			return p;
 
 		}
 		/// <summary>
