@@ -188,15 +188,15 @@ namespace com.cyvilix.reliable
 				lo = 0;
 				hix = hi = queue.Count;
 				long time = ((Event) timer)._time;
-				Event rock = null;
+				Event found = null;
 				if (hi == 0)
 					return null;
 				// Binary search
 				while (hi - lo > 0)
 				{
 					nexthi = (lo + hi) >> 1;
-					rock = (Event) queue[nexthi];
-					long oTime = rock._time;
+					found = (Event) queue[nexthi];
+					long oTime = found._time;
 					if (oTime < time)
 						lo = nexthi + 1;
 					else if (oTime > time)
@@ -213,20 +213,20 @@ namespace com.cyvilix.reliable
 					lo--;
 				while (lo < hix)
 				{
-					rock = (Event) queue[lo];
-					if (rock._time == time)
+					found = (Event) queue[lo];
+					if (found._time == time)
 					{
-						if (rock == timer)
+						if (found == timer)
 						{
 							break;
 						}
-						rock = null;
+						found = null;
 						lo++;
 					}
 					else
 						return null;
 				}
-				return rock;
+				return found;
 			}
 		}
 		
@@ -321,7 +321,7 @@ namespace com.cyvilix.reliable
 		{
 			while (true)
 			{
-				var pack = getNextEvent();
+				var next = getNextEvent();
 				if (done) 
 				{
 					break;
@@ -329,7 +329,7 @@ namespace com.cyvilix.reliable
 				// A failing handler is logged, so the worker thread keeps running.
 				try 
 				{
-					pack.handler.handleTimerEvent(pack.data, pack._time);
+					next.handler.handleTimerEvent(next.data, next._time);
 				}
 				catch (System.Exception e)
 				{
@@ -338,7 +338,7 @@ namespace com.cyvilix.reliable
 			}
 		}
 		
-		private void  handleTimerEvent(System.Object rock, long time)
+		private void  handleTimerEvent(System.Object data, long time)
 		{
 			long howlate = CyviLixClock.ticks() - time;
 		}
