@@ -73,7 +73,7 @@ namespace com.cyvilix.reliable
     {
       lock (this)
       {
-        done = true;;
+        done = true;
         Monitor.PulseAll (this);
       }
     }
@@ -176,7 +176,7 @@ namespace com.cyvilix.reliable
         int i = 0;
         int j = queue.Count;
         int l = j;
-        long TT = ((Event)timer)._time;
+        long eTime = ((Event)timer)._time;
         Event e = null;
         if (j == 0)
           return null;
@@ -185,9 +185,9 @@ namespace com.cyvilix.reliable
           int m = (i + j) >> 1;
           e = (Event) queue[m];
           long t = e._time;
-          if (t < TT)
+          if (t < eTime)
             i = m + 1;
-          else if (t > TT)
+          else if (t > eTime)
             j = m;
           else
           {
@@ -197,12 +197,12 @@ namespace com.cyvilix.reliable
         }
         // Several events can share a time and the search may land on any of them, so entries
         // with equal times are scanned for the same instance from the first one.
-        while ((i > 0) && (((Event)queue [i - 1])._time == TT))
+        while ((i > 0) && (((Event)queue [i - 1])._time == eTime))
           i--;
         while (i < l)
         {
           e = (Event)queue [i];
-          if (e._time == TT)
+          if (e._time == eTime)
           {
             if (e == timer)
             {
@@ -328,7 +328,7 @@ namespace com.cyvilix.reliable
       } //while not done
     }//run long period timer
 
-    private void handleTimerEvent (object rock, long time)
+    private void handleTimerEvent (object data, long time)
     {
       //This one is never called direct.
       long delay = CyviLixClock.ticks () - time;
