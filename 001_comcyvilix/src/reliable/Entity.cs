@@ -132,7 +132,6 @@ namespace com.cyvilix.reliable
 					if (_cache[_startPos] != null)
 						_cache[_startPos]._finalData = null;
 					_cache[_startPos] = null;
-					_cache[_startPos] = null;
 					_trailingSeqNo++;
 					_startPos = getPos(_startPos + 1);
 					System.Threading.Monitor.PulseAll(_window);
