@@ -124,7 +124,6 @@ namespace com.cyvilix.reliable
           if (_cache [_startPos] != null)
             _cache [_startPos]._finalData = null;
           _cache [_startPos] = null;
-          _cache [_startPos] = null;
           _trailingSeqNo ++;
           _startPos = getPos (_startPos + 1);
           Monitor.PulseAll (_window);
