@@ -69,13 +69,12 @@ namespace com.cyvilix.reliable
 				_e[i].k = 0;
 				_e[i].v = 0;
 			}
-		    Element[] ce = oe;
 			// Old entries are placed again by bucket under the new size.
 			for (i = 0; i < osize; i++)
-				if (ce[i].k != 0)
+				if (oe[i].k != 0)
 				{
-					uint j = bucket(ce[i].k);
-					_e[j] = ce[i];
+					uint j = bucket(oe[i].k);
+					_e[j] = oe[i];
 				}
 		}
 
