@@ -67,8 +67,8 @@ namespace com.cyvilix.reliable
     //non public
     public void increase ()
     {
-      Element [] i = _e;
-      uint c = _size;
+      Element [] oe = _e;
+      uint osize = _size;
       _size = _size * 2;
       if (_size < 8)
         _size = 8;
@@ -80,13 +80,12 @@ namespace com.cyvilix.reliable
         _e [j].k = 0;
         _e [j].v = 0;
       }
-      Element [] m = i;
       // Old entries are re-probed into the new table, because their slots depend on _size.
-      for (int j = 0; j < c; j++)
-        if (m [j].k != 0)
+      for (int j = 0; j < osize; j++)
+        if (oe [j].k != 0)
         {
-          uint t = bucket (m [j].k);
-          _e [t] = m [j];
+          uint t = bucket (oe [j].k);
+          _e [t] = oe [j];
         }
     }
 
@@ -122,11 +121,11 @@ namespace com.cyvilix.reliable
         _e [i].v = 0;
       // The keys left are re-probed, so none whose probe path ran through the freed slot is cut
       // off by it.
-      Element [] m = _e;
+      Element [] oe = _e;
       _e = new Element [_size];
       for (int j = 0; j < _size; j++)
-        if (m [j].k != 0)
-          _e [bucket (m [j].k)] = m [j];
+        if (oe [j].k != 0)
+          _e [bucket (oe [j].k)] = oe [j];
     }
 
     public object find_force (uint key)
