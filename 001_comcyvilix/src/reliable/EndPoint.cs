@@ -96,7 +96,7 @@ namespace com.cyvilix.reliable
 			_port = port;
 			_queue = queue;
 			_senderMPQueue = new MPQueue();
-			_sender = new Sender((ushort) UUID.nextAsShort(),2048,0,this);
+			_sender = new Sender(UUID.nextAsShort(),2048,0,this);
 			_sender._masterPositionBitMap |= 1u;//Enable yourself to receive acks
 			MAX_TTL = ttl;
 			_finished = false;
@@ -681,17 +681,17 @@ namespace com.cyvilix.reliable
 								origSender._id + " self: " + _sender._id + "ticks " +
 								CyviLixClock.ticks() + 
 								"mPack seqno " + mPack.getSeqNo() + " data length " + mPack._dataLength);
-			bool updateK = false;
+			bool cacheUpdated = false;
 			if (origSender._seqNo < mPack.getSeqNo()) { //detect a gap
 				try {
-					updateK = origSender.updateCache(mPack);
+					cacheUpdated = origSender.updateCache(mPack);
 				} catch (CyviLixRMException e) {
 					sendDataAck(origSender,mPack._tSval,
 						(mPack._flags & CyviLixPacket.ACK_FOR_ORIG_SENDER) == CyviLixPacket.ACK_FOR_ORIG_SENDER);// send ack
 					throw e;
 				}
 				//Have not updated the cache.
-				if (!updateK) 
+				if (!cacheUpdated) 
 				{
 					origSender._seqNo--;
 					sendDataAck(origSender,mPack._tSval,
@@ -1138,22 +1138,22 @@ namespace com.cyvilix.reliable
 				_preRegisteredReplyList = null;
 				_preRegisteredList = Hashtable.Synchronized(new Hashtable());
                 _preRegisteredReplyList = Hashtable.Synchronized(new Hashtable());
-                string temp = "";
+                string hostList = "";
 				lock(_preRegisteredList.SyncRoot) {
 					for(int i = 0; i < hostnames.Length; i++) {
 						try {
 							RemoteEndPoint listener = (RemoteEndPoint)hostnames[i];
 							string s = ((RemoteEndPoint)hostnames[i]).HostEntryName;
-							temp += s;
+							hostList += s;
 							if (i != (hostnames.Length - 1))
-								temp += "|";
+								hostList += "|";
 							_preRegisteredList.Add(listener,listener);
 						} catch (Exception e) {
 							Log.Error("Cyvilix ErrorCode RMEP1369",e);
 						}
 					}
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					_hostnames = encoding.GetBytes(temp);
+					_hostnames = encoding.GetBytes(hostList);
 				}
 				if (_preRegisteredList.Count == 0)
 					throw new CyvilixException("Cyvilix ErrorCode RMEP1368: Invalid hosts specified in the receiver list for multicast initialization");
