@@ -60,11 +60,11 @@ namespace com.cyvilix.reliable
                 // no response coming... so over..
                 receiver._newPathState = Receiver.NEW_PATH_DONE;
                 receiver._newPathSubState = Receiver.NEW_PATH_NO_RESPONSE;
-                Receiver tmpReceiver = _endPoint.lookupReceiver(_sender._id);
+                Receiver self = _endPoint.lookupReceiver(_sender._id);
 
                 // Bit 1 is added to the receiver's position bitmap in the dead report sent to the
                 // original sender's retransmit timer.
-                tmpReceiver._retranTimer.handleOrigSenderMemberDead(receiver._masterPositionBitMap, receiver._positionBitMap | 1);
+                self._retranTimer.handleOrigSenderMemberDead(receiver._masterPositionBitMap, receiver._positionBitMap | 1);
 
                 checkForNewPaths();
                 if (EndPoint.debug4)

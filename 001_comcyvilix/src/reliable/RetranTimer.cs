@@ -206,9 +206,9 @@ namespace com.cyvilix.reliable
 				// Backoff grows linearly with the timeout count, capped at 7: with RTO 200 the
 				// waits are 200, 400 … 1400. The wait is clipped so the total does not pass
 				// deadTimeOut, and never goes below one RTO.
-				uint tempCounter = ((origSender._deadCounter > 7) ? 7 : origSender._deadCounter);
+				uint backoffSteps = ((origSender._deadCounter > 7) ? 7 : origSender._deadCounter);
 
-				uint sendTimer = _sender.getRto()*tempCounter;
+				uint sendTimer = _sender.getRto()*backoffSteps;
 
 				sendTimer = (origSender._deadWaitTime+sendTimer>origSender._deadTimeOut)? 
 					origSender._deadTimeOut-origSender._deadWaitTime: sendTimer;

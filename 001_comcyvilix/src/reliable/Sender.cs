@@ -775,7 +775,7 @@ namespace com.cyvilix.reliable{
         /// </summary>
         public bool setNewPathPositionForReceiver(uint ttl,Receiver receiver)
         {
-            uint temp;
+            uint childBits;
             int i;
 
             lock (_drSync) {
@@ -789,12 +789,12 @@ namespace com.cyvilix.reliable{
                     return false;
                 }
 
-                temp = _masterPositionBitMap;
+                childBits = _masterPositionBitMap;
                 // Bit 0 is cleared before testing whether the receiver already holds a child
                 // position, so a receiver holding only bit 0 does not count as a child.
-                temp = ((temp>>1)<<1);
+                childBits = ((childBits>>1)<<1);
 
-                if( ( (receiver._positionBitMap  & temp) == receiver._positionBitMap) && receiver._positionBitMap !=0 )
+                if( ( (receiver._positionBitMap  & childBits) == receiver._positionBitMap) && receiver._positionBitMap !=0 )
                 {
                     if(EndPoint.debug4)
                         Log.Message( "Ignoring "+ receiver._id + " since its already a child");
