@@ -62,9 +62,6 @@ namespace com.cyvilix.p2pchain {
 
 		private void addTail(object p){
 			_cache.Add(p);
-			if(p is byte[]) {
-				byte[] b = p as byte[];
-			}
 		}
 
 		public bool IsEmpty() {
