@@ -38,13 +38,13 @@ namespace com.cyvilix.p2pchain
         {          
             try
             {
-                ushort msgTypeLong = (ushort) msgType;
+                ushort msgTypeValue = (ushort) msgType;
 
                 int len = length + 2; // msg type (2 bytes) + data bytes
                 byte[] lenBytes = BitConverter.GetBytes(len);
                 stream.Write(lenBytes, 0, 4);
 
-                byte[] msgTypeBytes = BitConverter.GetBytes(msgTypeLong);
+                byte[] msgTypeBytes = BitConverter.GetBytes(msgTypeValue);
                 stream.Write(msgTypeBytes, 0, 2);
 
                 if(data != null)
