@@ -77,9 +77,9 @@ namespace com.cyvilix.reliable
                         try
                         {
                             CyviLixPacket unicast = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, receiver._unicastAddress, receiver._unicastPort);
-                            // This length is passed by value and is never read afterwards.
-                            uint _rxmitPacketLength = 0;
-                            DatagramPacket packet = unicast.createNewPath(CyviLixPacket.NEW_PATH_PROBE, receiver.getID(), receiver._ttl, _endPoint._unicastEndPoint._port, _rxmitPacketLength);
+                            // This flag is passed by value and is never read afterwards.
+                            uint nullData = 0;
+                            DatagramPacket packet = unicast.createNewPath(CyviLixPacket.NEW_PATH_PROBE, receiver.getID(), receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
                             _endPoint._unicastEndPoint.send(packet);
                         }
                         catch (CyviLixRMException rme)
@@ -109,8 +109,8 @@ namespace com.cyvilix.reliable
                             try
                             {
                                 CyviLixPacket unicast = new CyviLixPacket(_sender._id, 0, _sender._sessionID, _sender._parent, _sender._parentPort);
-                                uint _rxmitPacketLength = 0;
-                                DatagramPacket packet = unicast.createNewPath(CyviLixPacket.DELETE_PATH_PROBE, receiver._id, receiver._ttl, _endPoint._unicastEndPoint._port, _rxmitPacketLength);
+                                uint nullData = 0;
+                                DatagramPacket packet = unicast.createNewPath(CyviLixPacket.DELETE_PATH_PROBE, receiver._id, receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
                                 _endPoint._unicastEndPoint.send(packet);
                             }
                             catch (CyviLixRMException rme)
@@ -144,7 +144,7 @@ namespace com.cyvilix.reliable
             {
                 if (_sender._ackMasterID != 0)
                 {
-                    Receiver _masterReceiver = _endPoint.lookupReceiver(_sender._ackMasterID);
+                    _endPoint.lookupReceiver(_sender._ackMasterID);
                 }
                 try
                 {
