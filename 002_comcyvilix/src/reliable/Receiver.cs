@@ -179,9 +179,9 @@ namespace com.cyvilix.reliable
 					int difference = (int)(seqNo - _seqNo) - 2;
 					// Shifts in C# use only the low 5 bits, so a gap of 34 or more, past the
 					// bitmap, is not marked rather than wrapped onto a low bit.
-					uint _seqMask = (uint)(1 << difference);
+					uint seqMask = (uint)(1 << difference);
 					if(difference < 32)
-						_bitMap |= _seqMask;
+						_bitMap |= seqMask;
 					return NEED_NACK;
 				}
 			}
@@ -209,8 +209,8 @@ namespace com.cyvilix.reliable
 			int difference = (int)(seqNo - _seqNo) - 2;
 			// With the offset seqNo - _seqNo - 2, seqNo _seqNo+3 tests bit 1; the shift uses only
 			// the low 5 bits, so a gap of 34 or more, past the bitmap, is not read from a low bit.
-			uint _seqMask = (uint)(1 << difference);
-			return difference < 32 && ((_seqMask & _bitMap) == _seqMask);
+			uint seqMask = (uint)(1 << difference);
+			return difference < 32 && ((seqMask & _bitMap) == seqMask);
 		}
 	}
 } 
