@@ -121,7 +121,7 @@ namespace com.cyvilix.reliable
 
 				com.cyvilix.common.Log.Message("Sending Data3, "+CyviLixClock.ticks()+" Sequence # " + pack.getSeqNo()+ " OrigSender "+_entity._id+" data length "+ pack._dataLength); 
 
-				if(EndPoint.debug5 || EndPoint.debug5)
+				if(EndPoint.debug5)
 				{
 					if(_sender._id==origSender._id)
 						com.cyvilix.common.Log.Message("Sending Data3, "+CyviLixClock.ticks()+" Sequence # " + pack.getSeqNo()+ " OrigSender "+_entity._id+" data length "+ pack._dataLength); 
@@ -296,11 +296,11 @@ namespace com.cyvilix.reliable
 
 					if(_sender._id==origSender._id)
 					{
-						if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data1  "+pack.getSeqNo());
+						if (EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data1  "+pack.getSeqNo());
 					}
 					else
 					{
-						if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data2, "+pack.getSeqNo()); 
+						if (EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data2, "+pack.getSeqNo()); 
 					}
 
 					if (EndPoint.debug1)com.cyvilix.common.Log.Message("Sending Data1,,"+origSender._drStableSeqNo+","+_sender._cwnd+ ","+ pack.getSeqNo() + ","+origSender._lastSentSeqNo);
@@ -378,7 +378,7 @@ namespace com.cyvilix.reliable
 				if (origSender._id!=_sender._id && _sender._dupAcks == 0 && 
 					!origSender._forceSend && origSender._seqNo < origSender._drStableSeqNo+15)
 				{
-					if (EndPoint.debug5 || EndPoint.debug5)com.cyvilix.common.Log.Message("Not sending this packet. Not a loss");
+					if (EndPoint.debug5)com.cyvilix.common.Log.Message("Not sending this packet. Not a loss");
 					return; 
 				}
 
@@ -403,11 +403,11 @@ namespace com.cyvilix.reliable
 
 					if(_sender._id==origSender._id)
 					{
-						if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data1  "+pack.getSeqNo());
+						if (EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data1  "+pack.getSeqNo());
 					}
 					else
 					{
-						if (EndPoint.debug5 || EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data2, "+pack.getSeqNo()); 
+						if (EndPoint.debug5) com.cyvilix.common.Log.Message("Sending Data2, "+pack.getSeqNo()); 
 					}
 
 					if (EndPoint.debug1)com.cyvilix.common.Log.Message("Sending Data1,,"+origSender._drStableSeqNo+","+_sender._cwnd+ ","+ pack.getSeqNo() + ","+origSender._lastSentSeqNo);
@@ -447,7 +447,7 @@ namespace com.cyvilix.reliable
 		{
 			if(EndPoint.debug5) com.cyvilix.common.Log.Message("checkretran for "+_entity._id);
 			// Check interval is capped at 200; advanceRetran caps at 60000.
-			timer = (uint)((timer < 200) ? timer : 200);
+			timer = (timer < 200) ? timer : 200;
 			_recaller = EventManager.shared().checkTimer(_recaller, this, _entity, timer);
 			return;
 		}
@@ -455,7 +455,7 @@ namespace com.cyvilix.reliable
 		public void advanceRetran(uint timer)
 		{
 			if(EndPoint.debug5)com.cyvilix.common.Log.Message("advanceretran for "+_entity._id);
-			timer = (uint)((timer < 60000) ? timer : 60000);
+			timer = (timer < 60000) ? timer : 60000;
 			_recaller = EventManager.shared().advanceTimer(_recaller, this, _entity, timer);
 			return;
 		}
@@ -612,9 +612,6 @@ namespace com.cyvilix.reliable
 		public void handleWorkerEvent(System.Object o)
 		{
 			DatagramPacket packet = (DatagramPacket)o;
-
-			if(packet._length == 0)
-				return;
 
 			if(packet._length == 0)
 				return;
