@@ -838,7 +838,6 @@ namespace com.cyvilix.reliable{
 
             Receiver acknowledgingReceiver;
             Receiver selfOrUpStream = null;
-            CyviLixRMException mrm;
             lock (_drSync) {
                 lock (_endPoint._receiverList.SyncRoot) {
 
@@ -894,8 +893,7 @@ namespace com.cyvilix.reliable{
                     }
                     catch(Exception e)
                     {
-                        mrm = new CyviLixRMException("Exception while retransmitting. cyviLix ErrorCode: SE1001 "+e.ToString());
-                        throw mrm;
+                        throw new CyviLixRMException("Exception while retransmitting. cyviLix ErrorCode: SE1001 "+e.ToString());
 
                     }
                 }
