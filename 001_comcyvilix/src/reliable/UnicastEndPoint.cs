@@ -163,8 +163,8 @@ namespace com.cyvilix.reliable
 				try
 				{
 					if (buf == null)
-						buf = new byte[(int) EndPoint.MTU];
-					DatagramPacket update = new DatagramPacket(buf, (uint) EndPoint.MTU);
+						buf = new byte[EndPoint.MTU];
+					DatagramPacket update = new DatagramPacket(buf, EndPoint.MTU);
 					_sockIn.receive(ref update);
 					handlePacket(update);
 					buf = null;
@@ -182,7 +182,7 @@ namespace com.cyvilix.reliable
 				while (_finishCompleteWait)
 				{
 					System.Threading.Monitor.Pulse(_finishComplete);
-					System.Threading.Monitor.Wait(_finishComplete, (int) 20);
+					System.Threading.Monitor.Wait(_finishComplete, 20);
 				}
 			}
 			
@@ -332,7 +332,7 @@ namespace com.cyvilix.reliable
 			else
 				newPathFlag = Sender.NEW_PATH_YES_SPACE;
 			
-			CyviLixPacket probeReply = new CyviLixPacket(_sender.getID(), 0, (ushort) _sender._sessionID, child._unicastAddress, (uint) child._unicastPort);
+			CyviLixPacket probeReply = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, child._unicastAddress, child._unicastPort);
 			DatagramPacket udp = probeReply.createNewPath(CyviLixPacket.NEW_PATH_PROBE_REPLY, mPack._newPathId, child._ttl, _port, newPathFlag);
 			send(udp);
 			return true;
@@ -365,7 +365,7 @@ namespace com.cyvilix.reliable
 			
 			uint accepted = Receiver.NEW_PATH_ADDED;
 			
-			CyviLixPacket probeReplyAck = new CyviLixPacket(_sender.getID(), 0, (ushort) _sender._sessionID, child._unicastAddress, (uint) child._unicastPort);
+			CyviLixPacket probeReplyAck = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, child._unicastAddress, child._unicastPort);
 			DatagramPacket udp = probeReplyAck.createNewPath(CyviLixPacket.NEW_PATH_PROBE_REPLY_ACK, mPack._newPathId, child._ttl, _port, accepted);
 			
 			if (child._unicastPort == 0)
@@ -427,7 +427,7 @@ namespace com.cyvilix.reliable
 			
 			adjacent._masterPositionBitMap &= ~(child._positionBitMap);
 			
-			CyviLixPacket probeReply = new CyviLixPacket(_sender.getID(), 0, (ushort) _sender._sessionID, child._unicastAddress, (uint) child._unicastPort);
+			CyviLixPacket probeReply = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, child._unicastAddress, child._unicastPort);
 			uint reject = 0;
 			DatagramPacket udp = probeReply.createNewPath(CyviLixPacket.DELETE_PATH_PROBE_REPLY, mPack._newPathId, child._ttl, _port, reject);
 			send(udp);
@@ -470,7 +470,7 @@ namespace com.cyvilix.reliable
 				if (result) Log.Message("Adding child: " + child.getID());
 			}
 			
-			CyviLixPacket probeReplyAckReply = new CyviLixPacket(_sender.getID(), 0, (ushort) _sender._sessionID, child._unicastAddress, (uint) child._unicastPort);
+			CyviLixPacket probeReplyAckReply = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, child._unicastAddress, child._unicastPort);
 			//result determine whether we should receive data or no
 			DatagramPacket udp = probeReplyAckReply.createProbeReplyAckReply(result);
 			send(udp);
@@ -543,7 +543,7 @@ namespace com.cyvilix.reliable
 			}
 			
 			// sendback ack to notifier
-			CyviLixPacket notificationMPack = new CyviLixPacket(_sender.getID(), 0, (ushort) _sender._sessionID, packet._address, (uint) mPack._ackPort);
+			CyviLixPacket notificationMPack = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, packet._address, mPack._ackPort);
 			DatagramPacket udp = notificationMPack.createSenderNotification(CyviLixPacket.SENDER_NOTIFICATION_OF_INIT_COMPLETE_ACK, _port);
 			send(udp);
 			
