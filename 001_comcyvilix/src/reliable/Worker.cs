@@ -51,7 +51,6 @@ namespace com.cyvilix.reliable
 						continue;
 					}
 					
-					WorkerHandler handler = w._handler;
 					w._handler.handleWorkerEvent(w._data);
 				}
 				catch (CyviLixRMException e)
