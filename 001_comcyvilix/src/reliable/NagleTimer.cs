@@ -134,14 +134,14 @@ namespace com.cyvilix.reliable
             // bits of a length of 65536 or more reach the packet.
             lock (_origSender._window)
             {
-                CyviLixPacket reply = new CyviLixPacket(_sender._id,
+                CyviLixPacket packet = new CyviLixPacket(_sender._id,
                     _origSender.getNextSeqNo(), _sender._sessionID, _endPoint._address,
                     _endPoint._port, buff, 0, (ushort)length, false);
                 try
                 {
                     // Same bounded wait as the flush path. Here a failed wait is only logged and
                     // the loop keeps retrying.
-                    while (!_origSender.updateCache(reply))
+                    while (!_origSender.updateCache(packet))
                     {
                         try
                         {
@@ -154,7 +154,7 @@ namespace com.cyvilix.reliable
                         }
                     }
                     //now prepare the packet including session id and the seqno
-                    reply.prepareRetran();
+                    packet.prepareRetran();
 
                     //we cannot send it out on the net..because it, will again go through
                     //the process of nagle
@@ -166,7 +166,7 @@ namespace com.cyvilix.reliable
             }//end lock
             // An RTO of 0 asks the retransmit timer to check at once, because this path bypasses
             // batching.
-            _origSender._retranTimer.checkRetran((uint)0);
+            _origSender._retranTimer.checkRetran(0);
         }
 
 

@@ -99,8 +99,8 @@ namespace com.cyvilix.reliable
                     CyviLixPacket packet = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, receiver._unicastAddress,
                     receiver._unicastPort);
                     uint nullData = 0;
-                    DatagramPacket reply = packet.createNewPath(CyviLixPacket.NEW_PATH_PROBE, receiver.getID(), receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
-                    _endPoint._unicastEndPoint.send(reply);
+                    DatagramPacket probe = packet.createNewPath(CyviLixPacket.NEW_PATH_PROBE, receiver.getID(), receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
+                    _endPoint._unicastEndPoint.send(probe);
                 }
                 catch (CyviLixRMException e)
                 {
@@ -137,8 +137,8 @@ namespace com.cyvilix.reliable
                     CyviLixPacket packet = new CyviLixPacket(_sender._id, 0, _sender._sessionID, _sender._parent,
                     _sender._parentPort);
                     uint nullData = 0;
-                    DatagramPacket reply = packet.createNewPath(CyviLixPacket.DELETE_PATH_PROBE, receiver._id, receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
-                    _endPoint._unicastEndPoint.send(reply);
+                    DatagramPacket probe = packet.createNewPath(CyviLixPacket.DELETE_PATH_PROBE, receiver._id, receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
+                    _endPoint._unicastEndPoint.send(probe);
                 }
                 catch (CyviLixRMException e)
                 {

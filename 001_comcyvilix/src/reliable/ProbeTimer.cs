@@ -51,11 +51,11 @@ namespace com.cyvilix.reliable
 
             try
             {
-                DatagramPacket reply = packet.createProbe((uint)_sender._levelTTL, _endPoint._unicastEndPoint._port, _sender._treeLevel);
+                DatagramPacket probe = packet.createProbe((uint)_sender._levelTTL, _endPoint._unicastEndPoint._port, _sender._treeLevel);
                 //will do the multicast and the unicast messages inside the send
-                _endPoint.send(reply, (ushort)_sender._levelTTL);
-                reply._data = null;
-                reply = null;
+                _endPoint.send(probe, (ushort)_sender._levelTTL);
+                probe._data = null;
+                probe = null;
                 // The TTL increment happens only when the send succeeds. An error is logged only
                 // at debug6, and the same TTL is probed again at the next tick.
                 _sender._levelTTL++;
