@@ -117,13 +117,12 @@ namespace com.cyvilix.reliable
         {
             if (EndPoint.debug5) Log.Message("Receiving multicast packet. length " + p._data.Length);
 
-            IPEndPoint callerEP = new IPEndPoint(IPAddress.Any, 0);
-            System.Net.EndPoint epSender2 = callerEP;
+            System.Net.EndPoint from = new IPEndPoint(IPAddress.Any, 0);
             // ReceiveFrom blocks until a datagram arrives; the length and sender address are
             // written back into the packet.
-            p._length = (uint)sock.ReceiveFrom(p._data, ref epSender2);
-            p._address = ((IPEndPoint)epSender2).Address;
-            if (EndPoint.debug5) Log.Message("Received multicast packet from : " + epSender2);
+            p._length = (uint)sock.ReceiveFrom(p._data, ref from);
+            p._address = ((IPEndPoint)from).Address;
+            if (EndPoint.debug5) Log.Message("Received multicast packet from : " + from);
         }
 
         public void close()
