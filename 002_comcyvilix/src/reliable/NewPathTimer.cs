@@ -40,7 +40,7 @@ namespace com.cyvilix.reliable
             {
                 // Until the sender reaches DONE the timer is pushed back by 200 ms, and no probes
                 // are sent or counted.
-                advanceNewPath(receiver, 200 + 0); // suitor for a tree should not go here
+                advanceNewPath(receiver, 200); // suitor for a tree should not go here
                 return;
             }
             if (_sender._parentID == receiver._id)

@@ -114,7 +114,7 @@ namespace com.cyvilix.reliable
 		{
 			_endPoint = endPoint;
 			_sender = sender;
-			_bitMap = (uint)0x0;
+			_bitMap = 0x0;
 			_dupacks = 0;
 			_unicastPort = 0;
 			_drStableSeqNo = 0;
