@@ -891,7 +891,7 @@ namespace com.cyvilix.reliable
 							DatagramPacket finalPacket = new DatagramPacket(finalData,p._dataLength);
 							receiver._dataList.add(finalPacket); //Put this in so that it starts Crackling
 							receiver._finalData = new byte[receiver._finalLength];
-							uint ii = 0;
+							uint pos = 0;
 							while(receiver._dataList != null && !receiver._dataList.isEmpty()) {
 								try {
 									DatagramPacket packet = (DatagramPacket)receiver._dataList.remove();
@@ -900,9 +900,9 @@ namespace com.cyvilix.reliable
                                         if (debug6) Log.Message("Ignoring a null packet. CyviLixErrorCode: EPRN2");
 										return; //dont crash/throw exceptions
 									}
-									Array.Copy(packet._data,0,receiver._finalData,ii,packet._length);
+									Array.Copy(packet._data,0,receiver._finalData,pos,packet._length);
 									packet._data = null; // Help gc
-									ii += packet._length;
+									pos += packet._length;
                                     if (debug) Log.Message("Adding to Endpouintqueue. data: " + receiver._finalLength);
 								} catch (Exception e) {
                                     if(debug6)Log.Message(e.ToString());
