@@ -59,7 +59,6 @@ namespace com.cyvilix.p2pchain {
 
 		private void Run()
 		{
-			byte[] bytes = new Byte[CyvilixConstants.BufferLength];
 			while ( IsActive && !_closed) {                    
 				try{
 					Log.Message("P2PCHAINListener: Waiting for receiver to accept");
