@@ -606,7 +606,7 @@ namespace com.cyvilix.reliable
 			Receiver r = _endPoint.lookupReceiver(_sender._id);
 			r._positionBitMap = 1;
 			
-			Receiver ackMasterTmp = _endPoint.lookupReceiver(mPack);
+			_endPoint.lookupReceiver(mPack);
 			
 			if (EndPoint.debug4)
 			{
@@ -626,7 +626,7 @@ namespace com.cyvilix.reliable
 		public virtual void  setAckMaster(ushort ackMasterID)
 		{
 			Receiver node = _endPoint.lookupReceiver(ackMasterID);
-			Receiver self = _endPoint.lookupReceiver(_sender.getID());
+			_endPoint.lookupReceiver(_sender.getID());
 			if (EndPoint.debug4)
 				Log.Message("Setting position for " + node._id);
 			_sender.setPosition(_endPoint.MAX_TTL, node);
