@@ -142,7 +142,7 @@ namespace com.cyvilix.pgm {
 		}
 
 
-		public static void Main1() {
+		public static void TestSend() {
 			PGMSender sender = new PGMSender("224.0.0.10",8000);
 			String message = "Lets test this";
 			System.Text.ASCIIEncoding enc = new System.Text.ASCIIEncoding();
@@ -150,7 +150,7 @@ namespace com.cyvilix.pgm {
 			sender.Send(msg,msg.Length);
 		}
 
-		public static void Main2() {
+		public static void TestReceive() {
 			PGMReceiver receiver = new PGMReceiver("224.0.0.10",8000);
 			byte[] buffer = new byte[100];
 			
