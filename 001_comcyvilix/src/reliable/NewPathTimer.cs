@@ -60,11 +60,11 @@ namespace com.cyvilix.reliable
                 // no response coming... so over..
                 receiver._newPathState = Receiver.NEW_PATH_DONE;
                 receiver._newPathSubState = Receiver.NEW_PATH_NO_RESPONSE;
-                Receiver tmpReceiver = _endPoint.lookupReceiver(_sender._id);
+                Receiver self = _endPoint.lookupReceiver(_sender._id);
 
                 // Bit 1 is added to the receiver's position bitmap in the dead report sent to the
                 // original sender's retransmit timer.
-                tmpReceiver._retranTimer.handleOrigSenderMemberDead(receiver._masterPositionBitMap, receiver._positionBitMap | 1);
+                self._retranTimer.handleOrigSenderMemberDead(receiver._masterPositionBitMap, receiver._positionBitMap | 1);
 
                 checkForNewPaths();
                 if (EndPoint.debug4)
@@ -99,8 +99,8 @@ namespace com.cyvilix.reliable
                     CyviLixPacket packet = new CyviLixPacket(_sender.getID(), 0, _sender._sessionID, receiver._unicastAddress,
                     receiver._unicastPort);
                     uint nullData = 0;
-                    DatagramPacket reply = packet.createNewPath(CyviLixPacket.NEW_PATH_PROBE, receiver.getID(), receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
-                    _endPoint._unicastEndPoint.send(reply);
+                    DatagramPacket probe = packet.createNewPath(CyviLixPacket.NEW_PATH_PROBE, receiver.getID(), receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
+                    _endPoint._unicastEndPoint.send(probe);
                 }
                 catch (CyviLixRMException e)
                 {
@@ -137,8 +137,8 @@ namespace com.cyvilix.reliable
                     CyviLixPacket packet = new CyviLixPacket(_sender._id, 0, _sender._sessionID, _sender._parent,
                     _sender._parentPort);
                     uint nullData = 0;
-                    DatagramPacket reply = packet.createNewPath(CyviLixPacket.DELETE_PATH_PROBE, receiver._id, receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
-                    _endPoint._unicastEndPoint.send(reply);
+                    DatagramPacket probe = packet.createNewPath(CyviLixPacket.DELETE_PATH_PROBE, receiver._id, receiver._ttl, _endPoint._unicastEndPoint._port, nullData);
+                    _endPoint._unicastEndPoint.send(probe);
                 }
                 catch (CyviLixRMException e)
                 {

@@ -775,7 +775,7 @@ namespace com.cyvilix.reliable{
         /// </summary>
         public bool setNewPathPositionForReceiver(uint ttl,Receiver receiver)
         {
-            uint temp;
+            uint childBits;
             int i;
 
             lock (_drSync) {
@@ -789,12 +789,12 @@ namespace com.cyvilix.reliable{
                     return false;
                 }
 
-                temp = _masterPositionBitMap;
+                childBits = _masterPositionBitMap;
                 // Bit 0 is cleared before testing whether the receiver already holds a child
                 // position, so a receiver holding only bit 0 does not count as a child.
-                temp = ((temp>>1)<<1);
+                childBits = ((childBits>>1)<<1);
 
-                if( ( (receiver._positionBitMap  & temp) == receiver._positionBitMap) && receiver._positionBitMap !=0 )
+                if( ( (receiver._positionBitMap  & childBits) == receiver._positionBitMap) && receiver._positionBitMap !=0 )
                 {
                     if(EndPoint.debug4)
                         Log.Message( "Ignoring "+ receiver._id + " since its already a child");
@@ -838,7 +838,6 @@ namespace com.cyvilix.reliable{
 
             Receiver acknowledgingReceiver;
             Receiver selfOrUpStream = null;
-            CyviLixRMException mrm;
             lock (_drSync) {
                 lock (_endPoint._receiverList.SyncRoot) {
 
@@ -894,8 +893,7 @@ namespace com.cyvilix.reliable{
                     }
                     catch(Exception e)
                     {
-                        mrm = new CyviLixRMException("Exception while retransmitting. cyviLix ErrorCode: SE1001 "+e.ToString());
-                        throw mrm;
+                        throw new CyviLixRMException("Exception while retransmitting. cyviLix ErrorCode: SE1001 "+e.ToString());
 
                     }
                 }
