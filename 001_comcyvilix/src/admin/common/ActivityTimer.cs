@@ -57,7 +57,7 @@ namespace com.cyvilix.admin.common
 				timer = new System.Threading.Timer(new System.Threading.TimerCallback(activityCallback), null,1000L*XmlAdminConfig.ActivityTimeout,1000L*XmlAdminConfig.ActivityTimeout);
 				// Seconds to ticks: 30 s gives 30 * 10,000,000 = 300,000,000 ticks. If this line
 				// is not reached it stays 0 and every timed check queues a registration.
-				timeoutTicks=XmlAdminConfig.ActivityTimeout * 10000000L;
+				timeoutTicks=XmlAdminConfig.ActivityTimeout * TimeSpan.TicksPerSecond;
 			}
 			catch(Exception ex)
 			{
